@@ -1,0 +1,8 @@
+namespace Babel.Stub.Msil
+{
+	internal enum Direction
+	{
+		Input = 1,
+		Output
+	}
+}

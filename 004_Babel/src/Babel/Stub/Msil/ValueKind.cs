@@ -1,0 +1,10 @@
+namespace Babel.Stub.Msil
+{
+	internal enum ValueKind
+	{
+		Empty,
+		Integer,
+		Text,
+		Reference
+	}
+}

@@ -1,0 +1,6 @@
+internal struct CodeEntry
+{
+	public int Symbol;
+
+	public int Length;
+}

@@ -1,0 +1,46 @@
+internal class IntList
+{
+	private int[] items;
+
+	private int count;
+
+	public int Count
+	{
+		get
+		{
+			return this.count;
+		}
+	}
+
+	public int this[int index]
+	{
+		get
+		{
+			return this.items[index];
+		}
+	}
+
+	public IntList()
+	{
+		this.items = new int[16];
+	}
+
+	public int Add(int value)
+	{
+		if (this.count == this.items.Length)
+		{
+			int[] grown = new int[this.count * 2];
+			System.Array.Copy(this.items, 0, grown, 0, this.count);
+			this.items = grown;
+		}
+		this.items[this.count] = value;
+		return this.count++;
+	}
+
+	public int[] ToArray()
+	{
+		int[] array = new int[this.count];
+		System.Array.Copy(this.items, 0, array, 0, this.count);
+		return array;
+	}
+}

@@ -1,0 +1,8 @@
+namespace SoldeVex
+{
+	public enum FileType
+	{
+		Encoded,
+		Plain
+	}
+}

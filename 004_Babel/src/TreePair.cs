@@ -1,0 +1,6 @@
+internal sealed class TreePair
+{
+	internal HuffmanNode LengthRoot;
+
+	internal HuffmanNode DistanceRoot;
+}
