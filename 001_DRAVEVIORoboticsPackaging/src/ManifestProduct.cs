@@ -157,22 +157,7 @@ namespace DRAVEVIO.Robotics.Packaging
             string strLicCertNamespaces;
             string[] allowedNamespaces;
 
-            if ((rpkPaths != null))
-            {
-                foreach (string rpkPath in rpkPaths)
-                {
-                    // The digest is computed from the package archive at this path.
-                    string digest = DSUtility.GetRPKDigest(rpkPath);
-
-                    for (int i = 0; i < packages.Count; i++)
-                    {
-                        for (int j = 0; j < packages[i].PackageReferencies.Count; j++)
-                        {
-                            packages[i].PackageReferencies[j].Digest = digest;
-                        }
-                    }
-                }
-            }
+            SetPackageDigests(rpkPaths);
             // Index 1 is the licensing certificate, so this needs a list of at least two entries.
             // The option check runs before the file is created, so a refused certificate leaves
             // any existing file at the path untouched.
@@ -220,31 +205,46 @@ namespace DRAVEVIO.Robotics.Packaging
 
                 // Index 0 is passed as the code-signing certificate and index 1 as the licensing
                 // certificate.
-                DSCreator.SignXML(path, tmpPath,  SecurityCertificates[0], SecurityCertificates[1], timestampServerUrl, FileType.Xml);
+                DSCreator.SignXML(path, tmpPath,  SecurityCertificates[0], SecurityCertificates[1], timestampServerUrl, FileType.Plain);
 
                 File.Copy(tmpPath, path, true);
                 File.Delete(tmpPath);
             }
         }
 
-        public void Save(string path, IEnumerable<string> rpkPaths)
+        public void Save(string path)
         {
+            Save(path, null);
+        }
 
-            if ((rpkPaths != null))
+        /// <summary>
+        /// Stamps each package reference with the digest of the package archive whose file name
+        /// is the reference's id.
+        /// </summary>
+        private void SetPackageDigests(IEnumerable<string> rpkPaths)
+        {
+            if (rpkPaths == null)
+                return;
+
+            foreach (string rpkPath in rpkPaths)
             {
-                foreach (string rpkPath in rpkPaths)
+                // The digest is computed from the package archive at this path.
+                string digest = DSUtility.GetRPKDigest(rpkPath);
+
+                foreach (ProductManifestPackage package in Packages)
                 {
-                    string digest = DSUtility.GetRPKDigest(rpkPath);
-                    
-                    for (int i=0; i < packages.Count; i++)
+                    foreach (ProductManifestPackageReference reference in package.PackageReferencies)
                     {
-                        for (int j=0; j < packages[i].PackageReferencies.Count; j++)
-                        {
-                            packages[i].PackageReferencies[j].Digest = digest;
-                        }
+                        if (string.Equals(reference.Id, Path.GetFileName(rpkPath), StringComparison.OrdinalIgnoreCase))
+                            reference.Digest = digest;
                     }
                 }
             }
+        }
+
+        public void Save(string path, IEnumerable<string> rpkPaths)
+        {
+            SetPackageDigests(rpkPaths);
             // save to the given path
             using (FileStream stream = File.Create(path))
             {

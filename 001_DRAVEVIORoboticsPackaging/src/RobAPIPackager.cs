@@ -94,6 +94,7 @@ namespace DRAVEVIO.Robotics.Packaging
             }
         }
 
+        [XmlIgnore]
         public string PackageSemanticVersion
         {
             get
@@ -106,12 +107,16 @@ namespace DRAVEVIO.Robotics.Packaging
             }
         }
 
-        [XmlElement("version")]
+        [XmlElement("semantic_version")]
         public string SemanticVersion
         {
             get
             {
-                return this._semanticVersion.ToString();
+                return this._semanticVersion;
+            }
+            set
+            {
+                this._semanticVersion = value;
             }
         }
 
@@ -260,7 +265,7 @@ namespace DRAVEVIO.Robotics.Packaging
                 tarOut.ExtractContents(this.tempFolder);
             }
 
-            Manifest = Manifest.ReadFrom(Path.Combine(tempFolder, @"META-INF\MANIFEST.xml"));
+            Manifest = Manifest.ReadFrom(Path.Combine(tempFolder, "META-INF", ManifestFileName));
         }
 
         public Manifest Manifest
@@ -335,6 +340,19 @@ namespace DRAVEVIO.Robotics.Packaging
              this.WriteToFile(fileName, null);
         }
         
+        /// <summary>
+        /// Writes the package; an existing file is replaced only when overwrite is set.
+        /// </summary>
+        public void WriteToFile(string fileName, bool overwrite)
+        {
+            if (!overwrite && File.Exists(fileName))
+            {
+                throw new IOException(string.Format("The file '{0}' already exists.", fileName));
+            }
+
+            this.WriteToFile(fileName, null);
+        }
+
         public void WriteToFile(string fileName, IDictionary<string, string> replacementTokens)
         {
             if (string.IsNullOrEmpty(fileName))
@@ -356,11 +374,9 @@ namespace DRAVEVIO.Robotics.Packaging
             // Add RPK payload tar
             using (Tar tarOut = Tar.Create(fileName + ".tmp"))
             {
-                manifest.Save(Path.Combine(tempFolder, ManifestFileName));
-                tarOut.WriteFile(Path.Combine(tempFolder, ManifestFileName), "META-INF/" + ManifestFileName);
-
                 foreach (ManifestPayload payload in Manifest.Payloads)
                 {
+                    payload.OriginalSize = 0;
                     using (Tar payloadTarOut = Tar.Create(Path.Combine(tempFolder, payload.Identity + PayloadFileNameExtension), Compression.Gzip))
                     {
                         foreach (ManifestPayloadFile fileSpec in payload.Files)
@@ -382,6 +398,10 @@ namespace DRAVEVIO.Robotics.Packaging
                     tarOut.WriteFile(Path.Combine(tempFolder, payload.Identity + PayloadFileNameExtension), "res/" + payload.Identity + PayloadFileNameExtension);
                     File.Delete(Path.Combine(tempFolder, payload.Identity + PayloadFileNameExtension));
                 }
+
+                // The manifest goes in after the payloads, once their original sizes are summed.
+                manifest.Save(Path.Combine(tempFolder, ManifestFileName));
+                tarOut.WriteFile(Path.Combine(tempFolder, ManifestFileName), "META-INF/" + ManifestFileName);
             
                 File.Delete(Path.Combine(tempFolder, ManifestFileName));
             }
@@ -463,6 +483,11 @@ namespace DRAVEVIO.Robotics.Packaging
 
             // Generate first part of the path that is not wild 
             string sourceDirectoryName = string.Join(Path.DirectorySeparatorChar.ToString(), sourceParts, 0, firstWildCardIndex);
+            // Splitting drops the root of an absolute path that starts with a separator.
+            if (source[0] == Path.DirectorySeparatorChar || source[0] == Path.AltDirectorySeparatorChar)
+            {
+                sourceDirectoryName = Path.DirectorySeparatorChar + sourceDirectoryName;
+            }
 
             for (var i = firstWildCardIndex; i < sourceParts.Length; i++)
             {
@@ -475,11 +500,11 @@ namespace DRAVEVIO.Robotics.Packaging
                     }
 
                     // First try no-recursion - i.e. eat away at the '**' until there is no '**' wildcard remaining.
-                    var noRecursionPath = string.Join(@"\", sourceParts, i + 1, sourceParts.Length - (i + 1));
+                    var noRecursionPath = string.Join(Path.DirectorySeparatorChar.ToString(), sourceParts, i + 1, sourceParts.Length - (i + 1));
                     this.ExpandWildcards(i, Path.Combine(sourceDirectoryName, noRecursionPath), destination, recursiveDestination, payloadFiles);
 
                     // Now iterate through all directories and subdirectories, using the remaining path as the recursion wildcard path.
-                    var recursionWildcardPath = string.Join(@"\", sourceParts, i, sourceParts.Length - i);
+                    var recursionWildcardPath = string.Join(Path.DirectorySeparatorChar.ToString(), sourceParts, i, sourceParts.Length - i);
                     foreach (var subdir in Directory.GetDirectories(sourceDirectoryName))
                     {
                         this.ExpandWildcards(i, Path.Combine(subdir, recursionWildcardPath), destination, Path.Combine(recursiveDestination, Path.GetFileName(subdir)), payloadFiles);
@@ -510,7 +535,7 @@ namespace DRAVEVIO.Robotics.Packaging
                         // Now handle a part of the path that contains a wildcard expression, which should be matched by
                         // directories. We must continue wildcard expansion here, since we have more elements in the path.
                         var directories = Directory.GetDirectories(sourceDirectoryName, sourceParts[i]);
-                        var remainingPath = string.Join(@"\", sourceParts, i + 1, sourceParts.Length - (i + 1));
+                        var remainingPath = string.Join(Path.DirectorySeparatorChar.ToString(), sourceParts, i + 1, sourceParts.Length - (i + 1));
                         foreach (var matchingDirectoryName in directories)
                         {
                             this.ExpandWildcards(i, Path.Combine(matchingDirectoryName, remainingPath), destination, recursiveDestination, payloadFiles);
@@ -522,9 +547,9 @@ namespace DRAVEVIO.Robotics.Packaging
                 else
                 {
                     // Add root drive name
-                    if (sourceDirectoryName.EndsWith(Path.VolumeSeparatorChar.ToString()))
+                    if (Path.VolumeSeparatorChar != Path.DirectorySeparatorChar && sourceDirectoryName.EndsWith(Path.VolumeSeparatorChar.ToString()))
                     {
-                        sourceDirectoryName += @"\";
+                        sourceDirectoryName += Path.DirectorySeparatorChar;
                     }
 
                     sourceDirectoryName = Path.Combine(sourceDirectoryName, sourceParts[i]);
@@ -700,6 +725,47 @@ namespace DRAVEVIO.Robotics.Packaging
 
     public static class Utils
     {
+        public static void EnsureFolderStructure(string path)
+        {
+            Directory.CreateDirectory(path);
+        }
+
+        /// <summary>
+        /// Resolves a path against a base folder; a rooted path is returned as it is.
+        /// </summary>
+        public static string MakeAbsolute(string basePath, string path)
+        {
+            if (string.IsNullOrEmpty(path) || Path.IsPathRooted(path))
+            {
+                return path;
+            }
+
+            return Path.GetFullPath(Path.Combine(basePath, path));
+        }
+
+        /// <summary>
+        /// Makes a rooted path relative to a base folder; a path that is not rooted is returned as it is.
+        /// </summary>
+        public static string MakeRelative(string basePath, string path)
+        {
+            if (string.IsNullOrEmpty(path) || !Path.IsPathRooted(path))
+            {
+                return path;
+            }
+
+            string baseFolder = Path.GetFullPath(basePath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            Uri relative = new Uri(baseFolder).MakeRelativeUri(new Uri(Path.GetFullPath(path)));
+            return Uri.UnescapeDataString(relative.ToString()).Replace('/', Path.DirectorySeparatorChar);
+        }
+
+        /// <summary>
+        /// Finds a valid certificate with a private key in the current user's personal store.
+        /// </summary>
+        public static System.Security.Cryptography.X509Certificates.X509Certificate2 GetCertificateFromThumbprint(string thumbprint)
+        {
+            return SoldeVex.DSUtility.GetCertificateFromStore("My", thumbprint);
+        }
+
         // Private/internal API
 
         internal static string CreateTempDirectory(string folderName)

@@ -224,6 +224,17 @@ namespace SoldeVex
             }
         }
 
+        /// <summary>
+        /// Saves a document as XML for FileType.Plain. The sources give no format for
+        /// FileType.Encoded, so that type is refused.
+        /// </summary>
+        public static void FileSave(string path, XmlDocument xmlDoc, FileType fileType)
+        {
+            if (fileType != FileType.Plain)
+                throw new NotSupportedException("The encoded file format is not part of these sources.");
+            xmlDoc.Save(path);
+        }
+
         public static bool CompareBytes(byte[] bytesA, byte[] bytesB)
         {
             if (bytesA.LongLength != bytesB.LongLength)
