@@ -37,9 +37,9 @@ namespace AddOptConverterLib
 			manifest.Rules = new ProductManifestRules();
 			
 			manifest.Product.Name = relkey.Info.Title;
-			manifest.Product.Type = ProductManifestProductType.Application;
+			manifest.Product.Type = ProductManifestProductType.AddIn;
 			
-			var manifestCategory = new ProductManifestCategory(String.Format("{0} Features", manifest.Product.Name), ProductManifestCategoryType.FeatureInstall);
+			var manifestCategory = new ProductManifestCategory(String.Format("{0} Features", manifest.Product.Name), ProductManifestCategoryType.System);
 			// Only main groups are roots; subgroups are reached through the items that reference
 			// them.
 			foreach (var group in relkey.Groups.Where(group => !group.IsSubGroup))

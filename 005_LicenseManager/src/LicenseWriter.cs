@@ -36,9 +36,9 @@ namespace LicenseManager
             switch (licenseCreationType)
             {
                 case LicenseFileCreationType.Sign:
-                    DSCreator.SignXML(doc, licenseFilePath, signingCert, null, timestampServerUrl, FileType.Signed); break;
+                    DSCreator.SignXML(doc, licenseFilePath, signingCert, null, timestampServerUrl, FileType.Plain); break;
                 case LicenseFileCreationType.Encrypt:
-                    DSCreator.SignXML(doc, licenseFilePath, signingCert, null, timestampServerUrl, FileType.Encrypted); break;
+                    DSCreator.SignXML(doc, licenseFilePath, signingCert, null, timestampServerUrl, FileType.Encoded); break;
                 default:
                     throw new ArgumentException("Not Implemented yet");
             }

@@ -1,5 +1,3 @@
-using DynSL.BasicDataTypes;
-using DynSL.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Collections;
