@@ -4,10 +4,8 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 
-using DRAVEVIO.Robotics.RWAddinCreator.Common.Controllers;
 using DRAVEVIO.Robotics.RWAddinCreator.Properties;
 using DRAVEVIO.Robotics.RWAddinCreator.ViewModels;
-using DRAVEVIO.Robotics.RWAddinCreator.Language;
 using System.Windows.Interop;
 
 namespace DRAVEVIO.Robotics.RWAddinCreator

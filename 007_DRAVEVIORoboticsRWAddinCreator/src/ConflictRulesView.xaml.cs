@@ -1,4 +1,5 @@
 using DRAVEVIO.Robotics.RIM;
+using OptionManager;
 using DRAVEVIO.Robotics.RWAddinCreator.ViewModels;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -134,7 +135,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 StackPanel stackPanel = new StackPanel();
                 stackPanel.Orientation = System.Windows.Controls.Orientation.Horizontal;
                 TextBlock textBlock = new TextBlock();
-                textBlock.Text = catInfo.CategoryName;
+                textBlock.Text = catInfo.Name;
                 textBlock.FontWeight = FontWeights.Bold;
                 stackPanel.Children.Add(textBlock);
                 // The category header is a panel with bold text, not a plain string.
@@ -159,7 +160,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             if (objInfo is CategoryInformation)
             {
                 CategoryInformation catInfo = (CategoryInformation)objInfo;
-                if (catInfo.Groups.Count > 0)
+                if (catInfo.Groups.Count() > 0)
                 {
                     foreach (GroupInformation groupLevelOne in catInfo.Groups)
                     {
@@ -175,7 +176,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         {
             GroupInformation grpLevelTwo = grpLevelOne;
             TreeViewItem itemGrp = new TreeViewItem();
-            itemGrp.Header = grpLevelTwo.GroupName;
+            itemGrp.Header = grpLevelTwo.Name;
             itemGrp.FontWeight = FontWeights.Bold;
             itemGrp.Tag = "Group";
             // Subgroups are added before the group's own features, so nested groups appear above
@@ -200,9 +201,9 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 {
                     TreeViewItem item = new TreeViewItem();
                    
-                    item.Header = confRulesViewModel.GetDisplayName(featureInfo.Feature);
-                    item.Tag = featureInfo.Feature;
-                    item.ToolTip = featureInfo.Feature;
+                    item.Header = confRulesViewModel.GetDisplayName(featureInfo.Id);
+                    item.Tag = featureInfo.Id;
+                    item.ToolTip = featureInfo.Id;
                     // FontWeight inherits down the WPF tree, so feature nodes under a bold group
                     // must be set back to Normal.
                     item.FontWeight = FontWeights.Normal;

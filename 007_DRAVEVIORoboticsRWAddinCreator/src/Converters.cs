@@ -116,7 +116,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             int count = 0;
             foreach (ProductManifestProductType proType in types)
             {
-                if (proType == ProductManifestProductType.RobotWareAddIn)
+                if (proType == ProductManifestProductType.AddIn)
                 {
                     // Both branches assign the same resource string, so every entry gets the same
                     // label whatever its type.
@@ -189,11 +189,11 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             {
                 if (productOption == Resources._ProductType_RobotWareAddin_)
                 {
-                    return ProductManifestProductType.RobotWareAddIn;
+                    return ProductManifestProductType.AddIn;
                 }
                 // Any other string also maps to RobotWareAddIn, so ConvertBack never fails for a
                 // string input.
-                return ProductManifestProductType.RobotWareAddIn;
+                return ProductManifestProductType.AddIn;
             }
         }
     }

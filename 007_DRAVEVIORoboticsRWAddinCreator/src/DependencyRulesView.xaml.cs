@@ -1,4 +1,6 @@
+using System.Linq;
 using DRAVEVIO.Robotics.RIM;
+using OptionManager;
 using DRAVEVIO.Robotics.RWAddinCreator.ViewModels;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -167,7 +169,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 StackPanel panel = new StackPanel();
                 panel.Orientation = Orientation.Horizontal;
                 TextBlock txtBlk = new TextBlock();
-                txtBlk.Text = catInfo.CategoryName;
+                txtBlk.Text = catInfo.Name;
                 txtBlk.FontWeight = FontWeights.Bold;
                 panel.Children.Add(txtBlk);
                 catParent.Header = panel;
@@ -193,7 +195,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             {
                 //Type cast to Category Information
                 CategoryInformation catInfo = (CategoryInformation)objInfo;
-                if (catInfo.Groups.Count > 0)
+                if (catInfo.Groups.Count() > 0)
                 {
                     foreach (GroupInformation grpLevelOne in catInfo.Groups)
                     {
@@ -214,7 +216,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             //Add new Group as a node in tree
             GroupInformation currentGroup = grpLevelOne;
             TreeViewItem tvwGroup = new TreeViewItem();
-            tvwGroup.Header = currentGroup.GroupName;
+            tvwGroup.Header = currentGroup.Name;
             // Groups are bold, and the feature nodes below reset to Normal so they do not inherit
             // the bold.
             tvwGroup.FontWeight = FontWeights.Bold;
@@ -241,9 +243,9 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 foreach (GroupFeatureInformation gfi in currentGroup.Features)
                 {
                     TreeViewItem tvwFeature = new TreeViewItem();
-                    tvwFeature.Header = dependencyViewModel.GetDisplayName(gfi.Feature);
-                    tvwFeature.Tag = gfi.Feature;
-                    tvwFeature.ToolTip = gfi.Feature;
+                    tvwFeature.Header = dependencyViewModel.GetDisplayName(gfi.Id);
+                    tvwFeature.Tag = gfi.Id;
+                    tvwFeature.ToolTip = gfi.Id;
                     tvwFeature.FontWeight = FontWeights.Normal;
                     //Add only if node is a feature or if it is part of dependencyFeatureList
                     if (tvwFeature.Header != null)

@@ -8,6 +8,7 @@ using Microsoft.Win32;
 using DRAVEVIO.Robotics.Packaging;
 using DRAVEVIO.Robotics.RWAddinCreator.ViewModels;
 using DRAVEVIO.Robotics.RIM;
+using OptionManager;
 
 namespace DRAVEVIO.Robotics.RWAddinCreator
 {
@@ -190,7 +191,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                         // Outside the RobotWare 7 mode the value is parsed with System.Version.
                         // Null, empty or non-numeric input throws here, so callers must pass a
                         // parsable version in this mode.
-                        DependentProductMinVersion.Text = new Version(value).FormatVersionString(VersionExtensions.VersionFormat.ROBOTWARE_SIX_STYLE);
+                        DependentProductMinVersion.Text = new Version(value).FormatVersionString(VersionExtensions.VersionFormat.MajorAndMinorAndBuild);
                     }
                 }
             }
@@ -717,7 +718,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 {
                     reader = ProductManifestReader.ProductManifestFileReader(openFileDialogBox.FileName);
                 }
-                catch (ProductManifestReaderException mfException)
+                catch (OptionManagerException mfException)
                 {
                     MessageBox.Show("Problem in reading product manifest file. \n\n " + mfException.Message, "Product Manifest Parse Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -739,7 +740,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                         }
                     }
 
-                    DependentProductName.Text = reader.ProductInfo.ProductIdentity.Name;
+                    DependentProductName.Text = reader.ProductInfo.Name;
                     DependentProductId.Text = reader.ProductInfo.Id;
                     // Imported dependencies always get the platform "All". Min and max are both
                     // set to the manifest's own version, so the default range is that single
@@ -750,8 +751,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                     DependentProductPublisher.Text = reader.ProductInfo.Publisher;
                     // The text is assigned straight to the box, bypassing the
                     // DependentProdMinVersion setter and its reformatting.
-                    DependentProductMinVersion.Text = reader.ProductInfo.ProductIdentity.Version;
-                    DependentProductMaxVersion.Text = reader.ProductInfo.ProductIdentity.Version;
+                    DependentProductMinVersion.Text = reader.ProductInfo.Version;
+                    DependentProductMaxVersion.Text = reader.ProductInfo.Version;
 
 
                     Clear_Button.IsEnabled = true;

@@ -131,10 +131,10 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 productManifest.Product.CompanyUrl = "company url";
                 productManifest.Product.Copyright = "Copyright " + System.DateTime.Now.Year.ToString() + " " + productManifest.Product.Publisher + ". All rights reserved.";
                 productManifest.Product.Description = productManifest.Product.Name + " AddIn";
-                productManifest.Product.Type = ProductManifestProductType.AdditionalSystemOption;
+                productManifest.Product.Type = ProductManifestProductType.AddIn;
                 productManifest.Product.ProductDependecies = null;
 
-                productManifest.Categories.Add(new ProductManifestCategory("Your Category", ProductManifestCategoryType.Options));
+                productManifest.Categories.Add(new ProductManifestCategory("Your Category", ProductManifestCategoryType.System));
 
                 productManifest.Rules = new ProductManifestRules();
 
@@ -164,7 +164,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                     foreach (var payload in packageManifest.Payloads)
                     {
                         foreach (var file in payload.Files)
-                            file.Source = Utils.MakeAbsolute(ProjectFolderPath, file.Source);
+                            file.Source = Packaging.Utils.MakeAbsolute(ProjectFolderPath, file.Source);
                     }
                 }
             }
@@ -287,7 +287,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                         productManifest.Product.Identity = productManifest.Product.Name.ToLower();
                         productManifest.Product.Publisher = "unknown publisher";
                         productManifest.Product.CompanyUrl = "unknown";
-                        productManifest.Product.Type = ProductManifestProductType.AdditionalSystemOption;
+                        productManifest.Product.Type = ProductManifestProductType.AddIn;
                     }
                     else
                     {
@@ -313,7 +313,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                                         productManifest.Product.Publisher = "unknown publisher";
                                         productManifest.Product.CompanyUrl = "unknown";
                                         productManifest.Product.Description = productManifest.Product.Name + " AddIn";
-                                        productManifest.Product.Type = ProductManifestProductType.AdditionalSystemOption;
+                                        productManifest.Product.Type = ProductManifestProductType.AddIn;
                                         break;
                                     }
                                 }
@@ -373,7 +373,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                         productManifest.Product.Publisher = "unknown publisher";
                         productManifest.Product.CompanyUrl = "unknown";
                         productManifest.Product.Description = productManifest.Product.Name + " AddIn";
-                        productManifest.Product.Type = ProductManifestProductType.AdditionalSystemOption;
+                        productManifest.Product.Type = ProductManifestProductType.AddIn;
 
                         ProductManifestFeature feature = new ProductManifestFeature();
                         feature.DisplayName = xmlExsistingVersionDoc.SelectSingleNode("/Version/Title").InnerText;
@@ -388,7 +388,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                         productManifest.Features.Add(feature);
                         // One category holding one group that references the single feature. The
                         // names are suffixed with "Category" and "Group" after the product name.
-                        ProductManifestCategory cat = new ProductManifestCategory(productManifest.Product.Name + "Category", ProductManifestCategoryType.Options);
+                        ProductManifestCategory cat = new ProductManifestCategory(productManifest.Product.Name + "Category", ProductManifestCategoryType.System);
                         ProductManifestGroup featureGroup1 = new ProductManifestGroup(productManifest.Product.Name + "Group");
                         featureGroup1.Features.Add(new ProductManifestFeatureReferenceWithSubGroup(productManifest.Product.Name.ToLower()));
                         cat.Groups.Add(featureGroup1);
@@ -415,7 +415,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                                         productManifest.Product.Publisher = "unknown publisher";
                                         productManifest.Product.CompanyUrl = "unknown";
                                         productManifest.Product.Description = productManifest.Product.Name + " AddIn";
-                                        productManifest.Product.Type = ProductManifestProductType.AdditionalSystemOption;
+                                        productManifest.Product.Type = ProductManifestProductType.AddIn;
 
                                         ProductManifestFeature feature = new ProductManifestFeature();
                                         feature.DisplayName = productManifest.Product.Name;
@@ -425,7 +425,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                                         feature.IsSelectionLocked = false;
                                         feature.RequiresLicense = true;
                                         productManifest.Features.Add(feature);
-                                        ProductManifestCategory cat = new ProductManifestCategory(productManifest.Product.Name + "Category", ProductManifestCategoryType.Options);
+                                        ProductManifestCategory cat = new ProductManifestCategory(productManifest.Product.Name + "Category", ProductManifestCategoryType.System);
                                         ProductManifestGroup featureGroup1 = new ProductManifestGroup(productManifest.Product.Name + "Group");
                                         featureGroup1.Features.Add(new ProductManifestFeatureReferenceWithSubGroup(productManifest.Product.Name.ToLower()));
                                         cat.Groups.Add(featureGroup1);
@@ -508,7 +508,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         public bool Save()
         {
 
-            Utils.EnsureFolderStructure(ProjectFolderPath);
+            Packaging.Utils.EnsureFolderStructure(ProjectFolderPath);
 
             // A project without a spec gets an empty package manifest here, so the metadata copy
             // below has a target.
@@ -610,7 +610,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             using (RobotPackage rpk = RobotPackage.Create(packageManifest))
             {
                 //The following line is used to create build directories inside the creator to copy outputs
-                Utils.EnsureFolderStructure(Path.Combine(outputFolder, packageNameOnDisk));
+                Packaging.Utils.EnsureFolderStructure(Path.Combine(outputFolder, packageNameOnDisk));
 
                 //RW7
                 if (ViewService.Instance().IsRobotWare7Addin)
@@ -752,7 +752,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             File.Create(fileName).Dispose();
 
             // Create a license file
-            DRAVEVIO.Robotics.RIM.LicenseInformation License = new DRAVEVIO.Robotics.RIM.LicenseInformation();
+            LicenseManager.LicenseInformation License = new LicenseManager.LicenseInformation();
             // we set the issuer to be the product vendor
             License.Issuer = ProductManifest.Product.Publisher;
             // we just set this to be today
@@ -762,16 +762,16 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             License.SerialNumber = "VIRTUAL_USE";
 
             // Create a product license
-            DRAVEVIO.Robotics.RIM.ProductLicense productLicense = new DRAVEVIO.Robotics.RIM.ProductLicense();
+            LicenseManager.ProductLicense productLicense = new LicenseManager.ProductLicense();
             productLicense.ProductName = ProductManifest.Product.Name;
             productLicense.ProductVersion = ProductManifest.Product.VersionFormatted;
             productLicense.ProductId = ProductManifest.Product.Identity;
             // The wildcard feature id licenses every feature under the product identity.
-            productLicense.Features.Add(new DRAVEVIO.Robotics.RIM.ProductLicenseFeatureInfo(ProductManifest.Product.Identity + ".*", "Virtual Controller License"));
+            productLicense.Features.Add(new LicenseManager.ProductLicenseFeatureInfo(ProductManifest.Product.Identity + ".*", "Virtual Controller License"));
             License.Products.Add(productLicense);
 
             // Finally write the license file
-            DRAVEVIO.Robotics.RIM.LicenseWriter.WriteLicense(fileName, DRAVEVIO.Robotics.RIM.LicenseFileCreationType.Standard, License, counterSignLicensingCertificate, timestampServerUrl);
+            LicenseManager.LicenseWriter.WriteLicense(fileName, LicenseManager.LicenseFileCreationType.Sign, License, counterSignLicensingCertificate, timestampServerUrl);
 
             return fileName;
         }

@@ -12,8 +12,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
     {
         private static ProductManifestCategoryType[] CategoryTypeOptionsDefault =
         {
-            ProductManifestCategoryType.StandardCategory,
-            ProductManifestCategoryType.SpecialCategory,
+            ProductManifestCategoryType.System,
+            ProductManifestCategoryType.Robot,
         };
         public static ProductManifestCategoryType[] CategoryTypeOptions { get { return CategoryTypeOptionsDefault; } }
 
@@ -26,7 +26,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             // A new category starts as a StandardCategory whose display name is the node name.
             this.productManifestCategory = new ProductManifestCategory();
             this.productManifestCategory.DisplayName = name;
-            this.productManifestCategory.Type = ProductManifestCategoryType.StandardCategory;
+            this.productManifestCategory.Type = ProductManifestCategoryType.System;
         }
 
         public CategoryViewModel(ProductManifestCategory category, ManifestViewModelBase parent)

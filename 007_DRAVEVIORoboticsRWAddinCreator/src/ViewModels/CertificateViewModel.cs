@@ -140,9 +140,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             }
             if (!string.IsNullOrEmpty(Properties.Settings.Default.LicensingStoreCertThumbprint))
             {
-                // The licensing lookup goes through Utils while the publisher lookup uses the
-                // local method, so the two may apply different filters.
-                this.LicensingCertificateObject = Utils.GetCertificateFromStore(Properties.Settings.Default.LicensingStoreCertThumbprint);
+                this.LicensingCertificateObject = GetCertificateFromStore2(Properties.Settings.Default.LicensingStoreCertThumbprint);
                 if (this.LicensingCertificateObject == null)
                 {
                     this.RaiseErrorsChanged("LicensingCertificateFile", "Certficate is either invalid or expired");

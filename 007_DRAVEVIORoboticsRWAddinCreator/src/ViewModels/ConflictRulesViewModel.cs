@@ -1,5 +1,6 @@
 using DRAVEVIO.Robotics.Packaging;
 using DRAVEVIO.Robotics.RIM;
+using OptionManager;
 using Microsoft.Win32;
 using System;
 using System.Collections;
@@ -353,7 +354,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                         {
                             categoryPMReader = ProductManifestReader.ProductManifestFileReader(catPath);
                         }
-                        catch (ProductManifestReaderException pmre)
+                        catch (OptionManagerException pmre)
                         {
                             MessageBox.Show("Problem in reading product manifest file. \n\n " + pmre.Message, "Product Manifest Parse Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                             // A parse error aborts the whole reload. ConflictFeatures and the
@@ -363,7 +364,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                         foreach (FeatureInformation ftrInfo in categoryPMReader.FeaturesInfo)
                         {
                             FeaturePropertyViewModel vm = new FeaturePropertyViewModel();
-                            vm.DisplayName = ftrInfo.DisplayName;
+                            vm.DisplayName = ftrInfo.Name;
                             vm.Identity = ftrInfo.Id;
                             categoryFeatures.Add(vm);
                         }

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Collections.ObjectModel;
 using DRAVEVIO.Robotics.Packaging;
 using DRAVEVIO.Robotics.RIM;
+using OptionManager;
 using System.ComponentModel;
 using System.Timers;
 
@@ -368,7 +369,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 // Features placed directly on this group become a separate entry carrying the
                 // group's own name, listed before its child groups.
                 GroupInfo grp = new GroupInfo();
-                grp.GroupName = grpLevelOne.GroupName;
+                grp.GroupName = grpLevelOne.Name;
                 grp.groupFeatures = FillRecursiveGroupFeatures(grpLevelOne);
 
                 //Add to list and then to Group
@@ -379,7 +380,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             {
 
                 GroupInfo grp = new GroupInfo();
-                grp.GroupName = group.GroupName;
+                grp.GroupName = group.Name;
 
                 if (group.Groups.Count > 0)
                 {
@@ -422,7 +423,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 GroupFeatureInfo grp = new GroupFeatureInfo();
                 // Features are shown by display name, and GetDisplayName returns null for an id it
                 // cannot find.
-                grp.Feature = GetDisplayName(grpftr1.Feature);
+                grp.Feature = GetDisplayName(grpftr1.Id);
 
                 groups.Add(grp);
             }
@@ -494,7 +495,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                             {
                                 manifestReader = ProductManifestReader.ProductManifestFileReader(manifestName);
                             }
-                            catch (ProductManifestReaderException e)
+                            catch (OptionManagerException e)
                             {
                                 MessageBox.Show("Problem in reading product manifest file. \n\n " + e.Message, "Product Manifest Parse Error", MessageBoxButton.OK, MessageBoxImage.Stop);
                                 // A manifest that cannot be parsed ends the whole load here.
@@ -505,7 +506,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                             foreach (var ftr in manifestReader.FeaturesInfo)
                             {
                                 FeaturePropertyViewModel ftrViewModel = new FeaturePropertyViewModel();
-                                ftrViewModel.DisplayName = ftr.DisplayName;
+                                ftrViewModel.DisplayName = ftr.Name;
                                 ftrViewModel.Identity = ftr.Id;
 
                                 try
@@ -526,10 +527,10 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                             foreach (var taxonomy in manifestReader.CategoriesInfo)
                             {
                                 CategoryInfo item = new CategoryInfo();
-                                item.CategoryName = taxonomy.CategoryName;
+                                item.CategoryName = taxonomy.Name;
                                 item.CategoryFeaturesType = taxonomy.CategoryFeaturesType;
 
-                                if (taxonomy.Groups.Count > 0)
+                                if (taxonomy.Groups.Count() > 0)
                                 {
                                     ObservableCollection<GroupInfo> groups = new ObservableCollection<GroupInfo>();
 
@@ -537,7 +538,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                                     {
                                         GroupInfo grp = new GroupInfo();
 
-                                        grp.GroupName = group.GroupName;
+                                        grp.GroupName = group.Name;
 
                                         if (group.Groups.Count > 0)
                                         {

@@ -525,7 +525,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
         /// <summary>
         /// Shared array; changing its elements changes the options for every instance.
         /// </summary>
-        public static ProductManifestFeatureType[] FeatureTypeOptionsDefault = new ProductManifestFeatureType[] { ProductManifestFeatureType.Base, ProductManifestFeatureType.Robot };
+        public static ProductManifestFeatureType[] FeatureTypeOptionsDefault = new ProductManifestFeatureType[] { ProductManifestFeatureType.System, ProductManifestFeatureType.Robot };
 
         private ProductManifestFeatureType[] featureTypeOptions;
 

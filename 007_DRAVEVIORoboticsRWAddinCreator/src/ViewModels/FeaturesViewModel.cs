@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Input;
 using DRAVEVIO.Robotics.Packaging;
 using DRAVEVIO.Robotics.RIM;
+using OptionManager;
 
 namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
 {
@@ -20,7 +21,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
     {
         public string CategoryName { get; set; }
 
-        public FeatureType CategoryFeaturesType { get; set; }
+        public OptionManager.FeatureType CategoryFeaturesType { get; set; }
 
         public ObservableCollection<GroupInfo> groups = new ObservableCollection<GroupInfo>();
 
@@ -199,7 +200,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     if (featPropertyValue == "Robot")
                         fpvm.FeatureType = ProductManifestFeatureType.Robot;
                     else
-                        fpvm.FeatureType = ProductManifestFeatureType.Generic;
+                        fpvm.FeatureType = ProductManifestFeatureType.System;
                 }
                 else if (featPropertyType == "RequiresLicense")
                 {
@@ -491,7 +492,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                             {
                                 productManifestReader = ProductManifestReader.ProductManifestFileReader(curPath);
                             }
-                            catch (ProductManifestReaderException ex)
+                            catch (OptionManagerException ex)
                             {
                                 MessageBox.Show("Problem in reading product manifest file. \n\n " + ex.Message, "Product Manifest Parse Error", MessageBoxButton.OK, MessageBoxImage.Error);
 
@@ -504,9 +505,9 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                             foreach (FeatureInformation fea in productManifestReader.FeaturesInfo)
                             {
                                 var f = new ProductManifestFeature();
-                                f.DisplayName = fea.DisplayName;
+                                f.DisplayName = fea.Name;
                                 f.Identity = fea.Id;
-                                f.IsDefaultSelected = fea.IsDefaultSelected;
+                                f.IsDefaultSelected = fea.isDefaultSelected;
                                 f.IsInternal = fea.IsInternal;
                                 f.IsSelectionLocked = fea.IsSelectionLocked;
                                 f.RequiresLicense = fea.IsRequiresLicense;

@@ -1,5 +1,4 @@
 using DRAVEVIO.Robotics.Packaging;
-using DRAVEVIO.Robotics.RWAddinCreator.Dialogs;
 using DRAVEVIO.Robotics.RWAddinCreator.Properties;
 using System;
 using System.Windows;

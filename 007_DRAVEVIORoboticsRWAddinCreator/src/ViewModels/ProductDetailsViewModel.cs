@@ -1,6 +1,5 @@
 using DRAVEVIO.Robotics.Packaging;
 using DRAVEVIO.Robotics.RIM;
-using DRAVEVIO.Robotics.RWAddinCreator.Dialogs;
 using DRAVEVIO.Robotics.RWAddinCreator.Properties;
 using System;
 using System.Collections.Generic;
@@ -36,7 +35,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
         /// The only product type offered in the type list.
         /// </summary>
         private static ProductManifestProductType[] ProductTypeOptionsDefault = {
-            ProductManifestProductType.Service
+            ProductManifestProductType.AddIn
         };
 
         #endregion
@@ -571,13 +570,13 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 // and OR'd onto.
                 prPlatform = prPlatform.ToLower();
                 if (prPlatform.Contains("vc"))
-                    ProductDependentList[index].Platform = ProductManifestPlatforms.x86;
+                    ProductDependentList[index].Platform = ProductManifestPlatforms.Vc;
 
                 if (prPlatform.Contains("rc"))
-                    ProductDependentList[index].Platform |= ProductManifestPlatforms.RobotController;
+                    ProductDependentList[index].Platform |= ProductManifestPlatforms.Rc;
 
                 if (prPlatform.Contains("rcsim"))
-                    ProductDependentList[index].Platform |= ProductManifestPlatforms.RobotControllerSimulation;
+                    ProductDependentList[index].Platform |= ProductManifestPlatforms.RcSim;
 
                 if (prPlatform.Contains("all"))
                     ProductDependentList[index].Platform |= ProductManifestPlatforms.All;

@@ -92,7 +92,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
 
                         // The formatted version string is refreshed here as well, so that it
                         // matches the version that was just changed.
-                        this.projectModel.ProductManifest.Product.VersionFormatted = versionValue.FormatVersionString(VersionExtensions.VersionFormat.FullVersion);
+                        this.projectModel.ProductManifest.Product.VersionFormatted = versionValue.FormatVersionString(VersionExtensions.VersionFormat.MajorAndMinorAndBuildAndRevision);
                     }
                 }
             }
@@ -486,7 +486,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 {
                     // Sources are resolved against the old location first, so that relative paths
                     // point at the files being copied.
-                    file.Source = Utils.MakeAbsolute(oldProjLocation, file.Source);
+                    file.Source = Packaging.Utils.MakeAbsolute(oldProjLocation, file.Source);
                     string resourceFolderName = productManifestViewModel.ProductDetailsViewModel.ProductName + "_" + productManifestViewModel.ProductDetailsViewModel.ProductVersion;
                     // The resource folder name is built from the current details as
                     // "<name>_<version>".
@@ -511,7 +511,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     // new location.
                     try { File.Copy(file.Source, str.ToString(), true); } catch (IOException) { }
 
-                    file.Source = Utils.MakeAbsolute(newProjLocation, file.Source);
+                    file.Source = Packaging.Utils.MakeAbsolute(newProjLocation, file.Source);
                     // The builder is reused for every file, so it must be cleared after each one.
                     str.Clear();
                 }
@@ -691,7 +691,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     // Folder changed, it has a rule - just as it is - in that case caution needed
                     // applies when you move projects 
 
-                    file.Source = Utils.MakeRelative(ProjectFolder, file.Source);
+                    file.Source = Packaging.Utils.MakeRelative(ProjectFolder, file.Source);
 
                     //resource folder not to be part of the metadata
                     if (file.Destination.Contains(resourcefoldername))
@@ -723,7 +723,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 {
                     //Converting absolute source path to relative path
 
-                    file.Source = Utils.MakeRelative(ProjectFolder, file.Source);
+                    file.Source = Packaging.Utils.MakeRelative(ProjectFolder, file.Source);
                     // RobotWare 7 add-ins keep the destination exactly as it appears in the tree.
                     manifestPayload.AddFile(file.Source, file.Destination);
                 }
@@ -761,7 +761,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             {
                 foreach (ManifestPayloadFile file in payload.Files)
                 {
-                    file.Source = Utils.MakeAbsolute(ProjectFolder, file.Source);
+                    file.Source = Packaging.Utils.MakeAbsolute(ProjectFolder, file.Source);
                 }
             }
         }
@@ -797,7 +797,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                         // Implicit Relative path logic,
                         // Folder changed, it has a rule - just as it is - in that case caution needed
                         // applies when you move projects 
-                        file.Source = Utils.MakeRelative(ProjectFolder, file.Source);
+                        file.Source = Packaging.Utils.MakeRelative(ProjectFolder, file.Source);
 
                         //resource folder not to be part of the metadata
                         if (file.Destination.Contains(resourcefoldername))
@@ -823,7 +823,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     {
                         //Converting absolute source path to relative path
 
-                        file.Source = Utils.MakeRelative(ProjectFolder, file.Source);
+                        file.Source = Packaging.Utils.MakeRelative(ProjectFolder, file.Source);
                         manifestPayload.AddFile(file.Source, file.Destination);
                     }
                 }
@@ -900,7 +900,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             {
                 foreach (ManifestPayloadFile file in payload.Files)
                 {
-                    file.Source = Utils.MakeRelative(ProjectFolder, file.Source);
+                    file.Source = Packaging.Utils.MakeRelative(ProjectFolder, file.Source);
                 }
             }
         }
@@ -1020,13 +1020,13 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                             CertificateViewModel.LicCertificateSource = CertificateViewModel.CertificateSource.Store;
                             // The certificate is looked up again by its thumbprint, because only
                             // the thumbprint is stored.
-                            CertificateViewModel.LicensingCertificateObject = Utils.GetCertificateFromThumbprint(projectDictionary["LicensingCertificateObject"]);
+                            CertificateViewModel.LicensingCertificateObject = Packaging.Utils.GetCertificateFromThumbprint(projectDictionary["LicensingCertificateObject"]);
                         }
 
                         if (projectDictionary.ContainsKey("PublisherCertificateObject"))
                         {
                             CertificateViewModel.PubCertificateSource = CertificateViewModel.CertificateSource.Store;
-                            CertificateViewModel.PublisherCertificateObject = Utils.GetCertificateFromThumbprint(projectDictionary["PublisherCertificateObject"]);
+                            CertificateViewModel.PublisherCertificateObject = Packaging.Utils.GetCertificateFromThumbprint(projectDictionary["PublisherCertificateObject"]);
                         }
 
                         if (projectDictionary.ContainsKey("TimestampServerUrl"))

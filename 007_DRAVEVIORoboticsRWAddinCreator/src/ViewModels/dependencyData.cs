@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows;
-using DRAVEVIO.Robotics.RWAddinCreator.Models;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using DRAVEVIO.Robotics.Packaging;
 

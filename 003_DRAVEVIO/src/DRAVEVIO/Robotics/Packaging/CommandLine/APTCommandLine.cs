@@ -119,25 +119,25 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                     {
                         // Manifest version "2.0" keeps a semantic version string; any other
                         // manifest uses System.Version.
-                        if (applicationViewModel.ProjectViewModel.projectModel.ProductManifest.ProductManifestVersion == "2.0")
+                        if (applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.ProductManifestVersion == "2.0")
                         {
-                            var currentversion = new DRAVEVIO.Robotics.RIM.SemanticVersion(applicationViewModel.ProjectViewModel.projectModel.ProductManifest.Product.VersionFormatted);
+                            var currentversion = new DRAVEVIO.Robotics.RIM.SemanticVersion(applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionFormatted);
                             // Only the patch is bumped, and pre-release and build are kept. For
                             // example 1.2.3-beta+7 becomes 1.2.4-beta+7.
                             var newversion = new DRAVEVIO.Robotics.RIM.SemanticVersion(currentversion.Major, currentversion.Minor, currentversion.Patch + 1, currentversion.PreRelease, currentversion.Build);
-                            applicationViewModel.ProjectViewModel.projectModel.ProductManifest.Product.VersionFormatted = newversion.ToString();
+                            applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionFormatted = newversion.ToString();
                         }
                         else
                         {
-                            var version = applicationViewModel.ProjectViewModel.projectModel.ProductManifest.Product.Version;
-                            applicationViewModel.ProjectViewModel.projectModel.ProductManifest.Product.Version = new Version(version.Major, version.Minor,version.Build, version.Revision + 1);
+                            var version = applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.Version;
+                            applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.Version = new Version(version.Major, version.Minor,version.Build, version.Revision + 1);
 
                         }
                     }
 
                     if (parameters.Keys.Contains("-version"))
                     {
-                        if (applicationViewModel.ProjectViewModel.projectModel.ProductManifest.ProductManifestVersion == "2.0")
+                        if (applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.ProductManifestVersion == "2.0")
                         {
                             DRAVEVIO.Robotics.RIM.SemanticVersion sv = default(DRAVEVIO.Robotics.RIM.SemanticVersion);
                             if (DRAVEVIO.Robotics.RIM.SemanticVersion.TryParse(parameters["-version"].ToString(),out sv))
@@ -145,9 +145,9 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                                 // The formatted version keeps the string as typed, including build
                                 // metadata, while VersionName drops the metadata. For example
                                 // "1.2.3+abc" gives a VersionName of "1.2.3".
-                                applicationViewModel.ProjectViewModel.projectModel.ProductManifest.Product.VersionFormatted = parameters["-version"].ToString();
+                                applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionFormatted = parameters["-version"].ToString();
                                 // Remove the build metadata from the semantic version
-                                applicationViewModel.ProjectViewModel.projectModel.ProductManifest.Product.VersionName = new DRAVEVIO.Robotics.RIM.SemanticVersion(sv.Major, sv.Minor,sv.Patch, sv.PreRelease, "").ToString();
+                                applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionName = new DRAVEVIO.Robotics.RIM.SemanticVersion(sv.Major, sv.Minor,sv.Patch, sv.PreRelease, "").ToString();
                             }
                             else 
                             {
@@ -161,7 +161,7 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                             System.Version parsedVersion = null;
                             if (System.Version.TryParse(parameters["-version"].ToString(), out parsedVersion))
                             {
-                                applicationViewModel.ProjectViewModel.projectModel.ProductManifest.Product.Version = parsedVersion;
+                                applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.Version = parsedVersion;
                             }
                             else
                             {
@@ -190,7 +190,7 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                         // certificates, timestamp or signing.
                         if (applicationViewModel.ProjectViewModel.ProductManifestViewModel.ProductDetailsViewModel.ProductId.StartsWith("open."))
                         {
-                            rwaFile = applicationViewModel.ProjectViewModel.projectModel.BuildAndPublishPackage(outputFolder, null, null, null, false);
+                            rwaFile = applicationViewModel.ProjectViewModel.ProjectModel.BuildAndPublishPackage(outputFolder, null, null, null, false);
                         }
                         else
                         {
@@ -203,7 +203,7 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                         // -timestampurl must have been passed here, otherwise the dictionary
                         // lookup throws KeyNotFoundException, which ends in the general error
                         // handler.
-                        rwaFile = applicationViewModel.ProjectViewModel.projectModel.BuildAndPublishPackage(outputFolder, pubCert, licCert, parameters["-timestampurl"], true);
+                        rwaFile = applicationViewModel.ProjectViewModel.ProjectModel.BuildAndPublishPackage(outputFolder, pubCert, licCert, parameters["-timestampurl"], true);
                     }
                     else
                     {
