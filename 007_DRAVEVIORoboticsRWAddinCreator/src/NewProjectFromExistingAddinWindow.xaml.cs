@@ -48,11 +48,5 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             DialogResult = true;
             Close();
         }
-
-        private void ButtonCancel_Click(object sender, RoutedEventArgs e)
-        {
-            DialogResult = false;
-            Close();
-        }
     }
 }

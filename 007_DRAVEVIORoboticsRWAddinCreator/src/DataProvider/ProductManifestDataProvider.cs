@@ -1,4 +1,3 @@
-using DRAVEVIO.Robotics.RWAddinCreator.Utility;
 using DRAVEVIO.Robotics.RWAddinCreator.ViewModels;
 using ms = DRAVEVIO.Robotics.Packaging;
 
