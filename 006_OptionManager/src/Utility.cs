@@ -15,14 +15,12 @@ namespace OptionManager
         }
 
         /// <summary>
-        /// Reads the whole stream from its start and leaves it open, so one stream can be read by
-        /// each of the readers in turn.
+        /// Reads the whole stream from its start, whatever its position, and leaves it open, so one
+        /// stream can be read by each of the readers in turn.
         /// </summary>
         public static IXPathNavigable ReadXmlFile(MemoryStream stream)
         {
-            stream.Position = 0;
-            var document = new XPathDocument(new MemoryStream(stream.ToArray(), false));
-            return document;
+            return new XPathDocument(new MemoryStream(stream.ToArray(), false));
         }
 
         /// <summary>
