@@ -109,8 +109,7 @@ namespace OptionManager
 
         {
 
-            // The stream is read as it stands, so the caller must position it where the XML
-            // begins.
+            // The stream is read from its start, and its position is left as it was.
             var _xmlNodeDoc = Utility.ReadXmlFile(productManifest);
 
 
