@@ -69,7 +69,9 @@ namespace DRAVEVIO.Robotics.RIM
                 return false;
             }
 
-            result = new SemanticVersion(major, minor, patch, match.Groups["pre"].Value, match.Groups["build"].Value);
+            // A missing pre-release or build part stays null.
+            Group pre = match.Groups["pre"], build = match.Groups["build"];
+            result = new SemanticVersion(major, minor, patch, pre.Success ? pre.Value : null, build.Success ? build.Value : null);
             return true;
         }
 

@@ -197,8 +197,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 {
                     //This else part is used when the imported additional option is a simple addin (i.e, no syskey folder). Settings into relkey for the first time
                     relkey = null;
-                    // No relkey.opt was found, so the source is treated as a simple add-in. The
-                    // converter path at 211 is then skipped because relkey is null.
+                    // No relkey.opt was found, so the source is treated as a simple add-in, and no
+                    // converter is made below.
                     is5XSimpleAddin = true;
                 }
 
@@ -211,15 +211,15 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             }
 
             RelkeyConverter relkeyConverter;
-            if (Directory.Exists(Path.Combine(sourcePath, "syskey")))
+            if (relkey != null && Directory.Exists(Path.Combine(sourcePath, "syskey")))
             {
                 relkeyConverter = new RelkeyConverter(relkey, Path.Combine(sourcePath, "syskey"));
             }
             else
             {
                 relkeyConverter = null;
-                // No syskey folder was found, so the source is marked partial. A simple add-in
-                // usually sets both this flag and the one at 188.
+                // No syskey folder or no relkey.opt was found, so the source is marked partial. A
+                // simple add-in sets both this flag and the one above.
                 is5XPartialAddin = true;
             }
 

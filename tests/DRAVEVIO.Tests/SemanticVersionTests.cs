@@ -12,6 +12,7 @@ namespace DRAVEVIO.Tests
             Assert.Equal((1, 20, 3, "beta.2", "build.7"), (version.Major, version.Minor, version.Patch, version.PreRelease, version.Build));
             Assert.Equal("1.20.3-beta.2+build.7", version.ToString());
             Assert.Equal("1.20.3-beta.2", new SemanticVersion(1, 20, 3, version.PreRelease, "").ToString());
+            Assert.Null(SemanticVersion.Parse("1.20.3").Build);
         }
 
         [Theory]

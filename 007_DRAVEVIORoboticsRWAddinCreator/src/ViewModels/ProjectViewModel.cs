@@ -62,10 +62,11 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             // including its validation and prompts.
             productManifestViewModel.Productdetailschanged += this.SaveProject;
 
-            // set the properties from command line arguments
+            // set the properties from command line arguments. A RobotWare 7 (semantic) version is
+            // left to the console program's own switch handling.
             string[] args = Environment.GetCommandLineArgs();
 
-            if (args != null && args.Length > 1)
+            if (args != null && args.Length > 1 && !ViewService.Instance().IsRobotWare7Addin)
             {
                 // The loop starts at index 0, which is the executable path. That entry carries no
                 // recognised switch, so it falls through both branches.
@@ -79,10 +80,9 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     if (product.Equals("-version"))
                     {
                         Version parsedVersion = null;
-                        // When parsing fails, parsedVersion stays null, and that null is written
-                        // into the product version.
-                        Version.TryParse(version.ToString(), out parsedVersion);
-                        this.ProjectModel.ProductManifest.Product.Version = parsedVersion;
+                        // When parsing fails, the product version is left as it was.
+                        if (Version.TryParse(version.ToString(), out parsedVersion))
+                            this.ProjectModel.ProductManifest.Product.Version = parsedVersion;
                     }
                     else if (product.Equals("-autoincrement"))
                     {
@@ -230,8 +230,9 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                                 else if (ViewService.Instance().FromConsole)
                                 {
                                     // In console mode, a differing root folder is replaced by the
-                                    // current root folder name instead of being removed.
-                                    if (destinationfolderNameSplitString[0] != resourcefoldername)
+                                    // current root folder name instead of being removed. RobotWare 7
+                                    // destinations have no root folder and stay as they are.
+                                    if (destinationfolderNameSplitString[0] != resourcefoldername && !ViewService.Instance().IsRobotWare7Addin)
                                     {
                                         file.Destination = file.Destination.Replace(destinationfolderNameSplitString[0], resourcefoldername);
                                         file.Destination = file.Destination.TrimStart("\\".ToCharArray());

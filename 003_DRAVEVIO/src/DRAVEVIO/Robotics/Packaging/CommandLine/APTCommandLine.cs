@@ -118,7 +118,8 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                     if (parameters.Keys.Contains("-autoincrement"))
                     {
                         // Manifest version "2.0" keeps a semantic version string; any other
-                        // manifest uses System.Version.
+                        // manifest uses System.Version, which the project view model's constructor
+                        // has already incremented before naming the payload root folder.
                         if (applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.ProductManifestVersion == "2.0")
                         {
                             var currentversion = new DRAVEVIO.Robotics.RIM.SemanticVersion(applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionFormatted);
@@ -126,12 +127,7 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                             // example 1.2.3-beta+7 becomes 1.2.4-beta+7.
                             var newversion = new DRAVEVIO.Robotics.RIM.SemanticVersion(currentversion.Major, currentversion.Minor, currentversion.Patch + 1, currentversion.PreRelease, currentversion.Build);
                             applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionFormatted = newversion.ToString();
-                        }
-                        else
-                        {
-                            var version = applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.Version;
-                            applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.Version = new Version(version.Major, version.Minor,version.Build, version.Revision + 1);
-
+                            applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionName = new DRAVEVIO.Robotics.RIM.SemanticVersion(newversion.Major, newversion.Minor, newversion.Patch, newversion.PreRelease, "").ToString();
                         }
                     }
 
@@ -158,12 +154,10 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                         }
                         else
                         {
+                            // The project view model's constructor has already set a valid
+                            // System.Version.
                             System.Version parsedVersion = null;
-                            if (System.Version.TryParse(parameters["-version"].ToString(), out parsedVersion))
-                            {
-                                applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.Version = parsedVersion;
-                            }
-                            else
+                            if (!System.Version.TryParse(parameters["-version"].ToString(), out parsedVersion))
                             {
                                 Console.WriteLine("Provided version is not in correct string format, original version restored. ");
                             }
@@ -182,7 +176,13 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                         outputFolder = applicationViewModel.ProjectViewModel.ProjectFolder;
                     }
 
-                    // Step 4: Generate add-in
+                    // Step 4: Generate add-in from the model as the desktop build updates it, so the
+                    // package references name the package that is written.
+                    if (!applicationViewModel.ProjectViewModel.ProductManifestViewModel.UpdateModel())
+                    {
+                        return;
+                    }
+
                     if (parameters.Keys.Contains("-isopenaddin") &&
                              string.Compare(parameters["-isopenaddin"], "True", StringComparison.InvariantCultureIgnoreCase) == 0)
                     {
