@@ -243,11 +243,10 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
 
             try
             {
-                // The manifest copy and data.txt update run only when the dialog was not opened
-                // through the edit command. ButtonImport_Click clears that flag, and
-                // importFileName must then hold a real path, because File.Copy throws on an empty
-                // one.
-                if (assert && !ViewService.Instance().IsEditCommandExecuted)
+                // The manifest copy and data.txt update run only for an imported manifest, and
+                // not when the dialog was opened through the edit command. A dependency typed by
+                // hand has no file to copy.
+                if (assert && !ViewService.Instance().IsEditCommandExecuted && !string.IsNullOrEmpty(this.importFileName))
                 {
                     if (!Directory.Exists(Path.Combine(productManifestModel.ProjectFolder)))
                     {

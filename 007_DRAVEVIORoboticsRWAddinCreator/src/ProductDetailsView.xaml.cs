@@ -501,7 +501,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             // VersionFormatted follows ProdVer only when ProdVer is the visible version box.
             if (!ViewService.Instance().IsRobotWare7Addin)
             {
-                (this.DataContext as ViewModels.ProductDetailsViewModel).ProductDetails.VersionFormatted =
+                (this.DataContext as ViewModels.ProductDetailsViewModel).ProductVersion =
                     ProdVer.Text.ToString();
             }
         }
@@ -511,7 +511,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             // PreviewTextInput is not raised for pasted text, so whitespace is also stripped here.
             // Setting Text raises TextChanged again, and that pass finds nothing to strip.
             ProdName.Text = System.Text.RegularExpressions.Regex.Replace(ProdName.Text, @"\s", string.Empty);
-            (this.DataContext as ViewModels.ProductDetailsViewModel).ProductDetails.Name =
+            (this.DataContext as ViewModels.ProductDetailsViewModel).ProductName =
                 ProdName.Text.ToString();
             // Setting Text moves the caret to the start, so it is put back at the end.
             ProdName.CaretIndex = ProdName.Text.Length;
