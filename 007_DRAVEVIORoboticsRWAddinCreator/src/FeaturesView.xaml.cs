@@ -107,11 +107,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         private void FeaturesView_Loaded(object sender, RoutedEventArgs e)
         {
             FeaturesViewModel viewModel = DataContext as FeaturesViewModel;
-            if (viewModel.Features.Count == 0)
-            {
-                _validateFeatureButton.IsEnabled = false;
-
-            }
+            // Options made from the categories tree enable validation when the view is shown again.
+            _validateFeatureButton.IsEnabled = viewModel.Features.Count > 0;
             // Every feature identity is made to start with the product id and a dot. For example,
             // with product "abc", "x" becomes "abc.x". A doubled dot is collapsed first, so
             // "abc..x" becomes "abc.x", which already has the prefix and is left alone.

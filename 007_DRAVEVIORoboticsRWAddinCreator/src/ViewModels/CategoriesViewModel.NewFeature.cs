@@ -22,6 +22,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             ManifestViewModelHelper.AddFeature(SelectedItem, new FeatureReferenceViewModel(feature.DisplayName, feature.Identity, SelectedItem));
             mapDisplayName[feature.Identity.Trim()] = feature.DisplayName.Trim();
             SetDirty();
+            // As with the options view's New button, the new option has to be validated.
+            ViewService.Instance().DoneValidation = false;
             SelectedItem.IsExpanded = true;
         }
     }

@@ -384,7 +384,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
 
         private bool CanMoveUp()
         {
-            return (SelectedItem != null) && (SelectedItem.Parent.Children.IndexOf(selectedItem) > 0);
+            // The root node has no parent and stays where it is.
+            return (SelectedItem != null) && !(SelectedItem is ManifestRootViewModel) && (SelectedItem.Parent.Children.IndexOf(selectedItem) > 0);
         }
 
         public ICommand MoveDownCommand
@@ -406,7 +407,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
         {
             // The last child cannot move down, because index + 1 would be past the end of the
             // list.
-            return (SelectedItem != null) && (SelectedItem.Parent.Children.IndexOf(selectedItem) < (selectedItem.Parent.Children.Count - 1));
+            return (SelectedItem != null) && !(SelectedItem is ManifestRootViewModel) && (SelectedItem.Parent.Children.IndexOf(selectedItem) < (selectedItem.Parent.Children.Count - 1));
         }
 
         public ICommand NewCategoryCommand
@@ -452,6 +453,12 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
 
         private bool CanNewGroup(object param)
         {
+            // Only categories go directly under the root.
+            if ((param ?? SelectedItem) is ManifestRootViewModel)
+            {
+                return false;
+            }
+
             if (param == null)
             {
                 if (SelectedItem != null)
@@ -475,8 +482,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 }
             }
 
-            // Every path ends in true, so the branches above never block the command.
-            return true;
+            return false;
 
         }
 
@@ -704,7 +710,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
 
         private bool CanRename()
         {
-            return (SelectedItem != null) && ((selectedItem as FeatureReferenceViewModel) == null);
+            return (SelectedItem != null) && ((selectedItem as FeatureReferenceViewModel) == null) && !(SelectedItem is ManifestRootViewModel);
         }
 
         public ICommand DeleteCommand

@@ -23,7 +23,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
         public CategoryViewModel(string name, ManifestViewModelBase parent)
             : base(name, parent)
         {
-            // A new category starts as a StandardCategory whose display name is the node name.
+            // A new category starts as a System category whose display name is the node name.
             this.productManifestCategory = new ProductManifestCategory();
             this.productManifestCategory.DisplayName = name;
             this.productManifestCategory.Type = ProductManifestCategoryType.System;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Windows.Input;
 using DRAVEVIO.Robotics.Packaging;
 
 namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
@@ -12,6 +13,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
     {
         private readonly ObservableCollection<FeatureDataKeyValueViewModel> keyValueItems;
         private FeatureDataKeyValueViewModel selectedItem;
+        private RelayCommand addFeatureDataCommand;
 
         public FeatureDataViewModel(List<ProductManifestFeatureKeyValue> keyValues)
         {
@@ -32,6 +34,30 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
         public IEnumerable<ProductManifestFeatureKeyValue> KeyValues
         {
             get { return this.keyValueItems.Select(item => item.Data); }
+        }
+
+        /// <summary>
+        /// Adds the entry typed into the feature data input dialog.
+        /// </summary>
+        public ICommand AddFeatureDataCommand
+        {
+            get
+            {
+                if (addFeatureDataCommand == null)
+                {
+                    addFeatureDataCommand = new RelayCommand(param => this.OnAddFeatureData());
+                }
+                return addFeatureDataCommand;
+            }
+        }
+
+        private void OnAddFeatureData()
+        {
+            if (ViewService.Instance().FeatureDataKeyValueInputDialog(string.Empty, string.Empty, out string id, out string key))
+            {
+                this.keyValueItems.Add(new FeatureDataKeyValueViewModel(id, key));
+                IsDirtyTracker.Instance.SetIsDirty();
+            }
         }
 
         public FeatureDataKeyValueViewModel SelectedItem

@@ -188,7 +188,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
         /// Applies one property edit to every item in SelectedItems, not just the item that raised
         /// the event, which is how bulk editing works. Values arrive as strings, so any value other
         /// than "True" sets a flag to false, and any FeatureType other than "Robot" becomes
-        /// Generic.
+        /// System.
         /// </summary>
         public void FeaturePropertyViewModel_OnFeatureTypeChange(string featPropertyType, string featPropertyValue)
         {
