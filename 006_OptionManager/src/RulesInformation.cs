@@ -471,6 +471,15 @@ namespace OptionManager
                         else
                         {
                             conflicts.Add(con);
+                            // A named left side conflicts with featureId as well.
+                            if (con.FeatureId != Constants.ANY)
+                            {
+                                Conflict conflict = new Conflict();
+                                conflict.FeatureId = featureId;
+                                conflict.ConflictFeatures.Add(con.FeatureId);
+                                conflicts.Add(conflict);
+                            }
+
                             // One matching right-hand entry is enough to include the rule, so the
                             // remaining entries are not scanned.
                             break;

@@ -85,6 +85,14 @@ namespace DRAVEVIO.Tests
         }
 
         [Fact]
+        public void ConflictIsFoundFromItsRightSide()
+        {
+            using var folder = new TempFolder();
+            var rules = RulesInformation.GetConstraintsInformation(folder.File("rules.xml", Rules));
+            Assert.Equal(new[] { "video" }, rules.GetConflicts("audio.out").ConflictFeatures);
+        }
+
+        [Fact]
         public void WildcardOnlyAtTheEndIsAccepted()
         {
             using var folder = new TempFolder();

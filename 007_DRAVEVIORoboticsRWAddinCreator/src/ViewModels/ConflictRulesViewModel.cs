@@ -501,7 +501,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
 
         private bool CanAddFeature()
         {
-            return (SelectedFeatureItem != null || SelectedFeatureItems != null);
+            return (SelectedFeatureItem != null || (SelectedFeatureItems != null && SelectedFeatureItems.Count > 0));
         }
 
         public ICommand RemoveFeatureCommand
