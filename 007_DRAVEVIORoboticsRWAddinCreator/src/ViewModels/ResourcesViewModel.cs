@@ -103,17 +103,16 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
 
             if (matchingResourceEnumerator == null || !matchingResourceEnumerator.MoveNext())
             {
-                // After a fresh enumerator is made, Current is read without a MoveNext, so it is
-                // its default (null) and this call selects nothing; the first match is reached on
-                // the following call.
+                // A fresh enumerator is moved onto its first match, so this call selects it.
                 VerifyMatchingPeopleEnumerator();
+                matchingResourceEnumerator.MoveNext();
             }
 
             // Select the resource and all of its parents.
 
             var matchingResource = matchingResourceEnumerator.Current;
 
-            // Null when the enumerator was just created or when nothing matches.
+            // Null when nothing matches.
             if (matchingResource == null)
             {
                 return;
@@ -231,7 +230,15 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             {
                 if (SelectedFiles[0].Name != destFileName)
                 {
-                    SelectedFiles[0].Rename(destFileName);
+                    // A name that is taken or not valid is refused, and the old name stays.
+                    try
+                    {
+                        SelectedFiles[0].Rename(destFileName);
+                    }
+                    catch (ArgumentException)
+                    {
+                        ViewService.Instance().RenameFileErrorDialog(destFileName);
+                    }
                 }
             }
         }
@@ -788,7 +795,14 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             {
                 if (selectedFolder.Name != destFolderName)
                 {
-                    SelectedFolder.Rename(destFolderName);
+                    try
+                    {
+                        SelectedFolder.Rename(destFolderName);
+                    }
+                    catch (ArgumentException)
+                    {
+                        ViewService.Instance().RenameFolderErrorDialog(destFolderName);
+                    }
                 }
             }
         }
