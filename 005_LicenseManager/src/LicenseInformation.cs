@@ -17,14 +17,7 @@ namespace LicenseManager
     /// </summary>
     public class LicenseInformation
     {
-        public enum LicenseType
-        {
-            FileType_DG
-        }
-
         private readonly IList<ProductLicense> products = new List<ProductLicense>();
-
-        public string Guid { get; set; }
 
         public string Issuer { get; set; }
 
@@ -33,8 +26,6 @@ namespace LicenseManager
         public string SiteId { get; set; }
 
         public string SerialNumber { get; set; }
-
-        public LicenseType LicenseFileType { get; set; }
 
         public IList<ProductLicense> Products
         {
@@ -79,8 +70,6 @@ namespace LicenseManager
         public string Id { get; set; }
 
         public string DisplayName { get; set; }
-
-        public bool IsWildCard { get; set; }
     }
 
     public class LicenseManagerException : Exception

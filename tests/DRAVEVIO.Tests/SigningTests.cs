@@ -91,6 +91,32 @@ namespace DRAVEVIO.Tests
         }
 
         [Fact]
+        public void DocumentSignedLikeDSCreatorVerifiesUntilChanged()
+        {
+            using var key = RSA.Create(2048);
+            using var cert = new CertificateRequest("CN=Publisher", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+            using var root = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            root.Open(OpenFlags.ReadWrite);
+            root.Add(cert);
+            try
+            {
+                var doc = new System.Xml.XmlDocument();
+                doc.LoadXml("<License><Item>x</Item></License>");
+                var cms = new System.Security.Cryptography.Pkcs.SignedCms(new System.Security.Cryptography.Pkcs.ContentInfo(DSUtility.GetXMLDigest(doc)), false);
+                cms.ComputeSignature(new System.Security.Cryptography.Pkcs.CmsSigner(cert));
+                doc.DocumentElement.AppendChild(doc.CreateElement("Signature")).InnerText = DSUtility.PEMEncode(cms.Encode());
+
+                DSVerifier.VerifyXMLSignature(doc);
+                doc.DocumentElement.FirstChild.InnerText = "y";
+                Assert.Throws<DSVerificationFailedException>(() => DSVerifier.VerifyXMLSignature(doc));
+            }
+            finally
+            {
+                root.Remove(cert);
+            }
+        }
+
+        [Fact]
         public void PemRoundTripAndDerDecode()
         {
             byte[] data = new byte[100];

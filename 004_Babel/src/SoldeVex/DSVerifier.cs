@@ -24,7 +24,6 @@ namespace SoldeVex
         /// <param name="xmlDoc"></param>
         public static void VerifyXMLSignature(XmlDocument xmlDoc)
         {
-            ContentInfo contentInfo = null;
             SignedCms signedCms = null;
             byte[] xmlDigest = null;
             
@@ -43,18 +42,20 @@ namespace SoldeVex
                 // Create a digest to verify signature
                 xmlDigest = DSUtility.GetXMLDigest(xmlDoc);
 
-                // Decode the CMS/PKCS signed document.
-                contentInfo = new ContentInfo(xmlDigest);
-                // Detached mode: the content is the document digest, so CheckSignature compares
-                // the signature against this digest rather than against content embedded in the
-                // CMS block.
-                signedCms = new SignedCms(contentInfo, true);
-                // The Signature element's text is PEM-decoded to get the DER CMS block.
+                // Decode the CMS/PKCS signed document. DSCreator signs an attached message whose
+                // content is the document digest; the Signature element's text is PEM-decoded to
+                // get the DER CMS block.
+                signedCms = new SignedCms();
                 signedCms.Decode(DSUtility.PEMDecode(signature.InnerText));
 
                 // false means the signer certificate chain is also validated, not only the
                 // signature value; any failure throws and is rewrapped below.
                 signedCms.CheckSignature(false);
+
+                // The signed content must be this document's digest, so a document changed after
+                // signing is refused.
+                if (!signedCms.ContentInfo.Content.SequenceEqual(xmlDigest))
+                    throw new DSVerificationFailedException("The document was changed after it was signed.");
 
                 // This only allows a single primary signature
                 if (signedCms.SignerInfos.Count > 1)
