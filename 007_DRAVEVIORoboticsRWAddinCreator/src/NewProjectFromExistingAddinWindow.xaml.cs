@@ -45,6 +45,13 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
 
         private void ButtonOK_Click(object sender, RoutedEventArgs e)
         {
+            // An empty name would make the location itself the project folder.
+            if (string.IsNullOrWhiteSpace(ProjectName))
+            {
+                ProjectNameText.Focus();
+                return;
+            }
+
             DialogResult = true;
             Close();
         }
