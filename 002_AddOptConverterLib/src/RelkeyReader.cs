@@ -135,10 +135,15 @@ namespace AddOptConverterLib
         }
 
         /// <summary>
-        /// Walks down from a group, recording each item as parent of the subgroup it opens.
+        /// Walks down from a group, recording each item as parent of the subgroup it opens. An item
+        /// whose subgroup the file does not define opens nothing.
         /// </summary>
         private static void SetParentRelations(Relkey relkey, RelkeyGroup relkeyGroup, RelkeyGroupItem relkeyGroupItem)
         {
+            if (relkeyGroup == null)
+            {
+                return;
+            }
             relkeyGroup.AddParent(relkeyGroupItem);
             foreach (var groupItem in relkeyGroup.Items)
             {
