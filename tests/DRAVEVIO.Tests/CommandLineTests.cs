@@ -39,6 +39,18 @@ namespace DRAVEVIO.Tests
         }
 
         [Fact]
+        public void SwitchTakesOneOrTwoDashesOrASlash()
+        {
+            var arguments = new RWSignTool.CmdLineArguments();
+            arguments.AddSwitches(new[] { "out:", "in:", "v" });
+            arguments.Parse(new[] { "--out", "a.xml", "-in", "b.xml", "/v", "1abc" });
+            Assert.Equal("a.xml", arguments["out"]);
+            Assert.Equal("b.xml", arguments["in"]);
+            Assert.Equal("true", arguments["v"]);
+            Assert.Equal(new[] { "1abc" }, arguments.RemainingArgs);
+        }
+
+        [Fact]
         public void MissingProjectFileIsReported()
         {
             var (exitCode, output) = RunCommandLine("-projectfilename:/no/such/project.rpkproj");

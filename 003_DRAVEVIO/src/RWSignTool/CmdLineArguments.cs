@@ -65,9 +65,8 @@ namespace RWSignTool
         /// </summary>
         public void Parse(string[] args)
         {
-            // The bracket is a character class, so any one of '-', '{', '1', ',', '2', '}', '|' or
-            // '/' counts as a prefix. For example "--x" captures "-x", and "1abc" captures "abc".
-            Regex R = new Regex("^[-{1,2}|/](.*)"); // Parameter Specifier
+            // One or two dashes, or a slash, make the prefix. For example "--x" and "-x" both capture "x".
+            Regex R = new Regex("^(?:-{1,2}|/)(.*)"); // Parameter Specifier
             // At most one leading and one trailing quote is removed, and the two need not match.
             // For example "'abc\"" becomes "abc".
             Regex R2 = new Regex (@"^['""]?(.*?)['""]?$");                  // Quotation Remover

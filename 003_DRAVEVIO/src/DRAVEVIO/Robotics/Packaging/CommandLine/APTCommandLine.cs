@@ -200,10 +200,8 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                     }
                     else if (pubCert != null && licCert != null)
                     {
-                        // -timestampurl must have been passed here, otherwise the dictionary
-                        // lookup throws KeyNotFoundException, which ends in the general error
-                        // handler.
-                        rwaFile = applicationViewModel.ProjectViewModel.ProjectModel.BuildAndPublishPackage(outputFolder, pubCert, licCert, parameters["-timestampurl"], true);
+                        // Without -timestampurl the package is signed without a timestamp.
+                        rwaFile = applicationViewModel.ProjectViewModel.ProjectModel.BuildAndPublishPackage(outputFolder, pubCert, licCert, parameters.ContainsKey("-timestampurl") ? parameters["-timestampurl"] : null, true);
                     }
                     else
                     {
