@@ -209,7 +209,7 @@ namespace SoldeVex
                 // Only reached when no signature element exists yet; a re-sign or countersign
                 // overwrites the text of the existing element, so the document keeps a single
                 // signature element.
-                sigElement = xmlDoc.DocumentElement.AppendChild(xmlDoc.CreateElement(StringLookup.le(9604))) as XmlElement;
+                sigElement = xmlDoc.DocumentElement.AppendChild(xmlDoc.CreateElement(StringLookup.le(9604), xmlDoc.DocumentElement.NamespaceURI)) as XmlElement;
             }
             sigElement.InnerText = strSig;
         }

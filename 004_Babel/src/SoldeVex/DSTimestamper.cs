@@ -74,7 +74,7 @@ namespace SoldeVex {
 
                 pinnedByteArray = GCHandle.Alloc(digestBytes, GCHandleType.Pinned);
                 CryptMessage.EncodeInfo data = new CryptMessage.EncodeInfo();
-                data.Reference = "1.3.6.1.5.5.7.48.1";
+                data.Reference = "1.3.6.1.4.1.311.3.2.1";
                 data.Label = StringLookup.le(10050);
                 data.Blob.nLength = digestBytes.Length;
                 data.Blob.pBytes = pinnedByteArray.AddrOfPinnedObject();
@@ -100,7 +100,7 @@ namespace SoldeVex {
             var request = WebRequest.Create(TimestampServerUrl) as HttpWebRequest;
             request.ContentType = "application/timestamp-query";
             request.UseDefaultCredentials = true;
-            request.Method = "GET";
+            request.Method = "POST";
             request.UserAgent = assembly.GetName().Name;
             request.Headers.Add("Cache-Control: no-cache");
 
