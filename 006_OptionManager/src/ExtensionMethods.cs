@@ -217,11 +217,10 @@ namespace OptionManager
 
                     foreach (Queue<string> orFeat in csPermute)
                     {
-                        // andStack is the caller's stack itself, not a copy, so each pass pops and
-                        // pushes on the same stack and every selection built here shares it; the
-                        // pop drops the top feature, which is the one whose rule is being
-                        // expanded.
-                        Stack<Feature> andStack = andFeatures;
+                        // Each pass works on its own copy of the caller's stack, so every selection
+                        // holds its own features; the pop drops the top feature, which is the one
+                        // whose rule is being expanded.
+                        Stack<Feature> andStack = new Stack<Feature>(andFeatures.Reverse());
                         andStack.Pop();
 
                         foreach (string item in orFeat)
@@ -244,10 +243,8 @@ namespace OptionManager
                         Dependency right = info.GetDependency(item, robotSelection);
                         if (right == null)
                         {
-                            // Pushing here grows the caller's stack, so each later OR item is
-                            // added on top of the features pushed for earlier items rather than
-                            // replacing them.
-                            Stack<Feature> andStack = andFeatures;
+                            // Each OR item is pushed onto its own copy of the caller's stack.
+                            Stack<Feature> andStack = new Stack<Feature>(andFeatures.Reverse());
 
                             andStack.Push(GetFeature(info, item, robotSelection));
                             DependencySelection finalPermutation = new DependencySelection(andStack);
@@ -265,9 +262,8 @@ namespace OptionManager
 
                                 foreach (Queue<string> orFeat in csPermute)
                                 {
-                                    // Features pushed in this loop stay on the shared stack for
-                                    // the next permutation and for the OR branch below.
-                                    Stack<Feature> andStack = andFeatures;
+                                    // Each permutation is pushed onto its own copy of the caller's stack.
+                                    Stack<Feature> andStack = new Stack<Feature>(andFeatures.Reverse());
 
                                     foreach (string newStrings in orFeat)
                                     {
@@ -291,10 +287,8 @@ namespace OptionManager
 
                                 for (int index = 0; index < orList.Count; index++)
                                 {
-                                    // Each OR choice is pushed onto the same stack, so the second
-                                    // choice is stacked on top of the first rather than swapped
-                                    // for it.
-                                    Stack<Feature> andStack = andFeatures;
+                                    // Each OR choice is pushed onto its own copy of the caller's stack.
+                                    Stack<Feature> andStack = new Stack<Feature>(andFeatures.Reverse());
 
                                     andStack.Push(orList[index]);
                                     DependencySelection finalPermutation = new DependencySelection(andStack);
@@ -396,9 +390,7 @@ namespace OptionManager
                         if (thirdDependency.DependencyORFeatures.Count != 0)
                         {
                             hasThirdOR = true;
-                            // Assigned rather than appended, so when several third-level features
-                            // have OR rules only the last one's permutations remain.
-                            thirdLevel = GenerateORPermutations(info, thirdDependency, andQueue);
+                            thirdLevel.AddRange(GenerateORPermutations(info, thirdDependency, andQueue));
                         }
                     }
 
@@ -415,7 +407,7 @@ namespace OptionManager
                         }
                         else
                         {
-                            secondLevel = GenerateORPermutations(info, secondDependency, andQueue);
+                            secondLevel.AddRange(GenerateORPermutations(info, secondDependency, andQueue));
                         }
                     }
                 }
@@ -430,10 +422,16 @@ namespace OptionManager
                     }
                     else
                     {
-                        firstLevel = GenerateORPermutations(info, firstDependency, andQueue);
+                        firstLevel.AddRange(GenerateORPermutations(info, firstDependency, andQueue));
                     }
                 }
             }
+
+            // The OR permutations were cloned during the walk, so each gets the AND prerequisites
+            // found after its clone was taken.
+            foreach (Queue<string> queue in firstLevel.Concat(secondLevel).Concat(thirdLevel))
+                foreach (string item in andQueue.Where(a => !queue.Contains(a)).ToList())
+                    queue.Enqueue(item);
 
             if (dependency.DependencyORFeatures.Count != 0)
             {

@@ -341,7 +341,7 @@ namespace OptionManager
                 // The dependency path is evaluated relative to the product node found above.
                 // Select returns an empty iterator rather than null when nothing matches, so a
                 // product without dependencies leaves the list empty.
-                if ((nodeData = nav.Select(ProductDepXPath)) != null)
+                if (nav != null && (nodeData = nav.Select(ProductDepXPath)) != null)
                 {
                     // A new dependency object is made for each node, so platform lists are never
                     // shared between dependencies.
@@ -402,9 +402,9 @@ namespace OptionManager
                 // This reads the id again from the same product node and overwrites the value set
                 // inside the block above. Keep the block above in place: the name, version and
                 // other fields are only filled there.
-                productInformation.m_Id = nav.GetAttribute("id", "");
+                productInformation.m_Id = nav?.GetAttribute("id", "");
 
-                if ((nodeData = nav.Select(ProductDescXPath)) != null)
+                if (nav != null && (nodeData = nav.Select(ProductDescXPath)) != null)
                 {
                     foreach (XPathNavigator temp in nodeData)
                     {
@@ -471,7 +471,7 @@ namespace OptionManager
 
                 // The dependency path is evaluated relative to the product node found above. With
                 // no matches, the dependency list stays empty.
-                if ((nodeData = nav.Select(ProductDepXPath)) != null)
+                if (nav != null && (nodeData = nav.Select(ProductDepXPath)) != null)
                 {
                     foreach (XPathNavigator temp in nodeData)
                     {
@@ -520,8 +520,8 @@ namespace OptionManager
                     }
                 }
 
-                productInformation.m_Id = nav.GetAttribute("id", "");
-                if ((nodeData = nav.Select(ProductDescXPath)) != null)
+                productInformation.m_Id = nav?.GetAttribute("id", "");
+                if (nav != null && (nodeData = nav.Select(ProductDescXPath)) != null)
                 {
                     foreach (XPathNavigator temp in nodeData)
                     {

@@ -448,7 +448,7 @@ namespace OptionManager
             try
             {
                 // A feature id unknown to all manifests is treated as a success without being
-                // selected. Any other OptionManagerException leaves info null.
+                // selected. Any other OptionManagerException is passed on.
                 info = this.GetFeatureInformation(feature.FeatureId);
             }
             catch (OptionManagerException exp)
@@ -458,6 +458,7 @@ namespace OptionManager
                     result.Status = SelectionStatus.Success;
                     return result;
                 }
+                throw;
             }
 
             selectionDBIndex = 0;
@@ -568,7 +569,7 @@ namespace OptionManager
             try
             {
                 // An unknown feature id returns Success without selecting anything. Other lookup
-                // failures leave info null, and the next use of info throws.
+                // failures are passed on.
                 info = this.GetFeatureInformation(feature.FeatureId);
             }
             catch (OptionManagerException exp)
@@ -578,6 +579,7 @@ namespace OptionManager
                     result.Status = SelectionStatus.Success;
                     return result;
                 }
+                throw;
             }
 
             // check whether the feature requires license
@@ -1020,7 +1022,8 @@ namespace OptionManager
                         Feature f1 = new Feature(f, feature.RobotNumber);
                         changedFeaturesList.Add(f1);
 
-                        this.RemoveFeature(f, feature.RobotNumber);
+                        // An external conflict is found in the root DB, so it is removed there.
+                        this.RemoveFeature(f, GetFeatureInformation(f).Classification == FeatureType.External ? 0 : feature.RobotNumber);
                     }
                 }
             }
@@ -1051,9 +1054,9 @@ namespace OptionManager
                         throw new OptionManagerException("The option " + info.Name + " exceeds the license limit");
                     }
 
-                    // IsMaximumUsageExceeded uses a strict comparison, so it allows reaching the
-                    // maximum and throws only when the count is already above it.
-                    if (info.MaximumUsage.HasValue && this.IsMaximumUsageExceeded(feature.FeatureId, info.MaximumUsage.Value))
+                    // A robot that does not hold the feature yet may not take it once the maximum
+                    // is reached.
+                    if (info.MaximumUsage.HasValue && !IsFeaturePresent(feature.FeatureId, robotDBIndex) && this.IsMaximumUsageReached(feature.FeatureId, info.MaximumUsage.Value))
                     {
                         throw new OptionManagerException("The option " + info.Name + " exceeds the maximum usage");
                     }
@@ -1061,7 +1064,7 @@ namespace OptionManager
 
                 if (!IsFeaturePresent(feature.FeatureId, robotDBIndex))
                 {
-                    selectionDBs[feature.RobotNumber].Add(feature);
+                    selectionDBs[robotDBIndex].Add(feature);
                 }
             }
 

@@ -500,7 +500,7 @@ namespace OptionManager
 
         /// <summary>
         /// Merges the collected conflicts into one result for featureId. The feature itself is
-        /// dropped from its own list using exact, case-sensitive equality, and repeated names are
+        /// dropped from its own list, whatever its letter case, as GetConflicts matches it; repeated names are
         /// kept once, in the order first seen.
         /// </summary>
         private Conflict Calculate(IEnumerable<Conflict> conflicts, string featureId)
@@ -512,7 +512,7 @@ namespace OptionManager
             {
                 foreach (string feature in con.ConflictFeatures)
                 {
-                    if (featureId == feature)
+                    if (featureId.ToLower(System.Globalization.CultureInfo.InvariantCulture) == feature.ToLower(System.Globalization.CultureInfo.InvariantCulture))
                     {
                         continue;
                     }
