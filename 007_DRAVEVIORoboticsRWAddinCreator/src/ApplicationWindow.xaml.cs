@@ -35,8 +35,13 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         {
             if (this.applicationViewModel != null)
             {
-                // If CanClose returns false the close is cancelled, but the steps below still run.
+                // If CanClose returns false the close is cancelled, and the help viewers and
+                // settings are left as they are.
                 e.Cancel = !this.applicationViewModel.CanClose();
+                if (e.Cancel)
+                {
+                    return;
+                }
             }
 
             // HasExited is checked first because Kill throws on a process that has already exited.

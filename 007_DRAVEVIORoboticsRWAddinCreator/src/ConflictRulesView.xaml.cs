@@ -231,7 +231,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 // Each selected node becomes a new FeaturePropertyViewModel built from its header
                 // text and Tag. For feature nodes the Tag holds the feature identity; category and
                 // group nodes carry the Tag "Category" or "Group".
-                selItem.DisplayName = tvwItem.Header.ToString();
+                selItem.DisplayName = tvwItem.Header is StackPanel panel ? (panel.Children[0] as TextBlock).Text : tvwItem.Header.ToString();
                 selItem.Identity = tvwItem.Tag.ToString();
                 confRulesViewModel.SelectedFeatureItem = selItem;
             }

@@ -20,10 +20,15 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         /// </summary>
         private static bool assertoptionId = true;
         /// <summary>
-        /// The identity as it was when the box got focus. It is compared on focus loss to decide
-        /// whether references to the old identity must be renamed.
+        /// The identity as it was when the box got focus, or the last valid one while the box holds
+        /// a refused identity. It is compared on focus loss to decide whether references to the old
+        /// identity must be renamed.
         /// </summary>
         private static string oldOptionId = string.Empty;
+        /// <summary>
+        /// The identity refused at the last focus loss; it is not recorded as the old identity.
+        /// </summary>
+        private static string refusedOptionId;
         /// <summary>
         /// The display name as it was when the box got focus. It is compared on focus loss to
         /// decide whether validation has to be redone.
@@ -169,7 +174,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             {
                 isLicenseRequired.IsEnabled = true;
             }
-            Regex newregex = new Regex("^[a-z][a-z0-9^_\\-^.]*$");
+            Regex newregex = new Regex("^[a-z][a-z0-9_\\-.]*$");
             // The warning appears only while assertoptionId is still true. After the first failure
             // it is cleared, so losing focus again does not repeat the popup until the box is
             // re-entered.
@@ -179,6 +184,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 ViewService.Instance().DoneValidation = false;
                 MessageBox.Show("The option identity shall have character in list [a-z0-9_-.]", "Incorrect Identity", MessageBoxButton.OK, MessageBoxImage.Hand);
                 assertoptionId = false;
+                refusedOptionId = optionIdentity.Text;
                 optionIdentity.Background = new SolidColorBrush(Colors.LightPink);
             }
             else
@@ -204,7 +210,10 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         {
             isLicenseRequired.IsEnabled = true;
             assertoptionId = true;
-            oldOptionId = optionIdentity.Text;
+            if (optionIdentity.Text != refusedOptionId)
+            {
+                oldOptionId = optionIdentity.Text;
+            }
         }
 
         private void OnIsInternal_Click(object sender, RoutedEventArgs e)

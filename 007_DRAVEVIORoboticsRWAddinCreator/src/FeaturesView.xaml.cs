@@ -24,6 +24,10 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         {
             var list = sender as ListView;
             var viewModel = DataContext as FeaturesViewModel;
+            if (viewModel == null)
+            {
+                return;
+            }
             // A fresh collection replaces the previous selection every time, so items that are no
             // longer selected never linger in it.
             viewModel.SelectedItems = new System.Collections.ObjectModel.ObservableCollection<FeaturePropertyViewModel>();

@@ -39,13 +39,12 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             FullDirectoryPath = path;
             // Gives the last path segment, minus any extension.
             BaseDirectoryName = Path.GetFileNameWithoutExtension(path);
-            int truncateIdx = path.Length;
+            int truncateIdx = path.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length;
 
             foreach (string file in files)
             {
-                // Strips the scanned root and its separator: path "C:\a" (4 chars) and file
-                // "C:\a\b\c.txt" give "b\c.txt". A path ending in a separator loses a character
-                // here.
+                // Strips the scanned root and its separator: path "C:\a" or "C:\a\" and file
+                // "C:\a\b\c.txt" give "b\c.txt".
                 _files.Add(file.Substring(truncateIdx+1));
             }
         }

@@ -306,11 +306,9 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             catch (Exception exObj)
             {
 
-                // Any failure in the copy or file update keeps the dialog open. Setting
-                // DialogResult to false may close a dialog shown modally.
+                // Any failure in the copy or file update keeps the dialog open, so the entered
+                // dependency is not lost.
                 ViewService.Instance().ErrorMessageDialog(exObj.Message);
-
-                DialogResult = false;
             }
         }
 
@@ -794,6 +792,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             // Resetting the type selection fires OnProductTypeChanged, which returns early because
             // nothing is selected.
             DependentProductTypeComboBox.SelectedIndex = -1;
+            DependentProductTypeComboBox.IsEnabled = true;
 
             Import_Button.IsEnabled = true;
             Clear_Button.IsEnabled = false;

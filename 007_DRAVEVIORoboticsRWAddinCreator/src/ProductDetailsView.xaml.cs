@@ -42,13 +42,14 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         /// The id must begin with a lowercase letter, so "1abc" and ".abc" fail.
         /// </summary>
         internal static readonly System.Text.RegularExpressions.Regex productIdRegex =
-            new System.Text.RegularExpressions.Regex(@"^[a-z][a-z0-9^_\-^.]*$");
+            new System.Text.RegularExpressions.Regex(@"^[a-z][a-z0-9_\-.]*$");
 
         /// <summary>
-        /// Static and shared across instances: productId is set on GotFocus, newProductID on
-        /// LostKeyboardFocus.
+        /// Static and shared across instances: productId is set on GotFocus, unless the box holds
+        /// the id refused at the last focus loss, newProductID on LostKeyboardFocus.
         /// </summary>
         private static string productId = string.Empty;
+        private static string refusedProductId;
         private static string newProductID = string.Empty;
         private bool productIdValid = true;
         private bool productVersionValid = true;
@@ -121,6 +122,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 System.Windows.MessageBox.Show("The product identity already used for robotware product. Please choose different name.", "Product Indentity",
                     System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                 assertproductId = false;
+                refusedProductId = ProdIdentity.Text;
                 ProdIdentity.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.LightPink);
                 return;
             }
@@ -135,6 +137,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 System.Windows.MessageBox.Show("The product identity shall have character in list [a-z0-9_-.]",
                     "Incorrect Identity", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                 assertproductId = false;
+                refusedProductId = ProdIdentity.Text;
                 ProdIdentity.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.LightPink);
                 return;
             }
@@ -275,17 +278,12 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             ViewModels.ProductDetailsViewModel prodVM = this.DataContext as ViewModels.ProductDetailsViewModel;
             foreach (DRAVEVIO.Robotics.Packaging.ProductManifestDependency pdItems in prodVM.ProductManifestViewModel.DependencyRulesViewModel.Dependencies)
             {
-                // A dependency id is rewritten like a feature identity, including the prefix for
-                // ids outside the old id. Its feature references change only when under the old
-                // id.
+                // A dependency id under the old id is rewritten like a feature identity; another
+                // product's id is kept. Its feature references change only when under the old id.
                 if (pdItems.Id.StartsWith((oldproductid + ".").Replace("..", ".")))
                 {
                     string depname = pdItems.Id.Remove(0, oldproductid.Length);
                     pdItems.Id = (newproductid + "." + depname).Replace("..", ".");
-                }
-                else
-                {
-                    pdItems.Id = newproductid + "." + pdItems.Id.Replace("..", ".");
                 }
                 foreach (DRAVEVIO.Robotics.Packaging.ProductManifestFeatureReference fitem in pdItems.AllFeaturesReferencies)
                 {
@@ -395,7 +393,10 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             assertproductId = true;
             // This snapshot is the old id for every rename when focus leaves. It is normalised the
             // same way the rewritten identities are.
-            productId = ProdIdentity.Text.ToString().Trim().Replace("..", ".");
+            if (ProdIdentity.Text != refusedProductId)
+            {
+                productId = ProdIdentity.Text.ToString().Trim().Replace("..", ".");
+            }
             updateOtherViewDataOnce = true;
         }
 
@@ -477,7 +478,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         /// <param name="e"></param>
         private void ProductId_KeyboardLostFocus(object sender, System.Windows.Input.KeyboardFocusChangedEventArgs e)
         {
-            if (updateOtherViewDataOnce)
+            // A reserved or malformed id is left to LostFocus, which refuses it; nothing is renamed.
+            if (updateOtherViewDataOnce && ProdIdentity.Text != "dravevio.robotics.robotware" && productIdRegex.IsMatch(ProdIdentity.Text))
             {
                 // Assigned before the renames because ModifyFeatureIdentity and
                 // UpdateCategoryFeatures read this field.
@@ -510,11 +512,12 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         {
             // PreviewTextInput is not raised for pasted text, so whitespace is also stripped here.
             // Setting Text raises TextChanged again, and that pass finds nothing to strip.
+            int caretIndex = System.Text.RegularExpressions.Regex.Replace(ProdName.Text.Substring(0, ProdName.CaretIndex), @"\s", string.Empty).Length;
             ProdName.Text = System.Text.RegularExpressions.Regex.Replace(ProdName.Text, @"\s", string.Empty);
             (this.DataContext as ViewModels.ProductDetailsViewModel).ProductName =
                 ProdName.Text.ToString();
-            // Setting Text moves the caret to the start, so it is put back at the end.
-            ProdName.CaretIndex = ProdName.Text.Length;
+            // Setting Text moves the caret to the start, so it is put back where the typing was.
+            ProdName.CaretIndex = caretIndex;
         }
 
         private void VersionName_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)

@@ -527,9 +527,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             packageManifest.Metadata.CompanyUrl = ProductManifest.Product.CompanyUrl;
             packageManifest.Metadata.Description = ProductManifest.Product.Description;
 
-            SaveProject();
-
-            return true;
+            return SaveProject();
         }
 
         private void ChangeReadOnlyFileAttributes(string filePath)
@@ -599,7 +597,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 string versionFormat = ProductManifest.Product.Name + "_" + test.ToString();
                 // The RobotWare 7 install path is the product name plus the version, with runs of
                 // other characters replaced by underscores.
-                versionFormat = Regex.Replace(versionFormat, @"[^0-9a-zA-Z[._-]?]+", "_");
+                versionFormat = Regex.Replace(versionFormat, @"[^0-9a-zA-Z._-]+", "_");
 
                 productManifest.Product.InstallPath = versionFormat;
 
@@ -872,7 +870,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                                     xmlDoc.SelectSingleNode("Version/Build").InnerText = temporaryVersion.Build.ToString();
                             }
                             else
-                                xmlDoc.SelectSingleNode("Version/Build").InnerText = this.ProductManifest.Product.Version.Build.ToString();
+                                xmlDoc.SelectSingleNode("Version/Build").InnerText = Math.Max(this.ProductManifest.Product.Version.Build, 0).ToString();
                         }
                         else
                         {
@@ -888,7 +886,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                                     elementBuild.InnerText = temporaryVersion.Build.ToString();
                             }
                             else
-                                elementBuild.InnerText = this.ProductManifest.Product.Version.Build.ToString();
+                                elementBuild.InnerText = Math.Max(this.ProductManifest.Product.Version.Build, 0).ToString();
 
                             xmlDoc.SelectSingleNode("Version").AppendChild(elementBuild);
                         }
@@ -902,7 +900,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                                 xmlDoc.SelectSingleNode("Version/Revision").InnerText = temporaryVersion.Patch.ToString();
                             }
                             else
-                                xmlDoc.SelectSingleNode("Version/Revision").InnerText = this.ProductManifest.Product.Version.Revision.ToString();
+                                xmlDoc.SelectSingleNode("Version/Revision").InnerText = Math.Max(this.ProductManifest.Product.Version.Revision, 0).ToString();
                         }
                         else
                         {
@@ -915,7 +913,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                                 elementRevision.InnerText = temporaryVersion.Patch.ToString();
                             }
                             else
-                                elementRevision.InnerText = this.ProductManifest.Product.Version.Revision.ToString();
+                                elementRevision.InnerText = Math.Max(this.ProductManifest.Product.Version.Revision, 0).ToString();
 
                             xmlDoc.SelectSingleNode("Version").AppendChild(elementRevision);
                         }
@@ -1064,7 +1062,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                     elementBuild.InnerText = temporaryVersion.Build.ToString();
             }
             else
-                elementBuild.InnerText = this.ProductManifest.Product.Version.Build.ToString();
+                elementBuild.InnerText = Math.Max(this.ProductManifest.Product.Version.Build, 0).ToString();
 
 
 
@@ -1079,7 +1077,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 elementRevision.InnerText = temporaryVersion.Patch.ToString();
             }
             else
-                elementRevision.InnerText = this.ProductManifest.Product.Version.Revision.ToString();
+                elementRevision.InnerText = Math.Max(this.ProductManifest.Product.Version.Revision, 0).ToString();
 
             nodeVersion.AppendChild(elementRevision);
 

@@ -319,7 +319,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         {
             GridViewColumnHeader header = e.OriginalSource as GridViewColumnHeader;
             ListSortDirection lsdDirection;
-            string headerTag = header.Tag.ToString();
+            string headerTag = header?.Tag?.ToString();
 
             if (header != null && header.Role != GridViewColumnHeaderRole.Padding)
             {

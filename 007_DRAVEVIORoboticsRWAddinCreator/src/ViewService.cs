@@ -674,9 +674,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         /// <param name="progressViewModel">The progress view model</param>
         public void AddFilesProgress(AddFilesProgressViewModel progressViewModel)
         {
-            // A new window on every call replaces the field, so a second call before the first
-            // completes leaves the earlier window referenced only by its handler.
-            addFilesProgressBarWindow = new AddFilesProgressWindow();
+            // A new window on every call replaces the field; each handler closes its own window.
+            var progressWindow = addFilesProgressBarWindow = new AddFilesProgressWindow();
             // Validated here, after the window is created but before it is shown.
             this.addFilesProgressBarWindow.DataContext = progressViewModel ?? throw new ArgumentNullException(nameof(progressViewModel));
             addFilesProgressBarWindow.Owner = window;
@@ -691,7 +690,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 // the dispatcher; the handler is never removed from the view model.
                 System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    addFilesProgressBarWindow.Close();
+                    progressWindow.Close();
                 }));
             };
         }

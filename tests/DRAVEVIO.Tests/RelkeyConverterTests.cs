@@ -22,6 +22,19 @@ namespace DRAVEVIO.Tests
             "end\n";
 
         [Fact]
+        public void AddinFolderScanGivesPathsRelativeToTheFolder()
+        {
+            using var folder = new TempFolder();
+            folder.File("addin/syskey/relkey.opt", RelkeyText);
+            var scanner = new DRAVEVIO.Robotics.RWAddinCreator.FileScanner();
+            foreach (string path in new[] { Path.Combine(folder.Path, "addin"), Path.Combine(folder.Path, "addin") + Path.DirectorySeparatorChar })
+            {
+                scanner.Scan(path);
+                Assert.Equal(Path.Combine("syskey", "relkey.opt"), Assert.Single(scanner.Files));
+            }
+        }
+
+        [Fact]
         public void ConvertRelkeyFolderToProductManifest()
         {
             using var folder = new TempFolder();

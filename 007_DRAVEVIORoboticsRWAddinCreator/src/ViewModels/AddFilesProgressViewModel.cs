@@ -48,9 +48,9 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             set
             {
                 // Changes of 0.5 or less are dropped to limit UI updates. For example, going from
-                // 10 to 10.4 keeps 10, while a later 10.6 is applied. A small last step, such as
-                // from 99.6 to 100, is lost.
-                if (Math.Abs(value - this.progressValue) > 0.5)
+                // 10 to 10.4 keeps 10, while a later 10.6 is applied. The last step to 100 is
+                // always applied.
+                if (Math.Abs(value - this.progressValue) > 0.5 || (value == 100 && this.progressValue != 100))
                 {
                     this.progressValue = value;
                     this.RaisePropertyChanged("ProgressValue");

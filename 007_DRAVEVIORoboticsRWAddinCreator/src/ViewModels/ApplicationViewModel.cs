@@ -617,13 +617,10 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
 
             string projFile = Path.Combine(projectFolder, projectName);
             projFile = projFile + ".rpkproj";
-            // The project file is not yet written at this point, so the existence check in
-            // SaveDefaultApplicationSettings returns early and the new project is not added to the
-            // recent list.
-            SaveDefaultApplicationSettings(projFile);
-
-            // A new project is saved right away, so its file exists on disk.
+            // A new project is saved right away, so its file exists on disk when the settings
+            // record it in the recent list.
             OnSaveProject();
+            SaveDefaultApplicationSettings(projFile);
         }
 
         private void ProjectViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -720,7 +717,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     {
                         // The existing folder is first renamed to "<name>_removed" and then
                         // deleted, so the target name becomes free even if the delete is slow. If
-                        // the rename fails, the error is shown and the flow still goes on.
+                        // the rename fails, the error is shown and no project is created.
                         await Task.Run(() =>
                        {
                            source = Path.Combine(projectLocation, projectName);
@@ -736,6 +733,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     {
                         string text = "Access problem with the source or destination folder.\n Source: " + source + "\n Destination: " + destination + "\n" + exceptionDetails.Message;
                         ViewService.Instance().ErrorMessageDialog(text);
+                        return;
                     }
 
                     await Task.Run(() =>
@@ -777,7 +775,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
 
             if (copyFiles)
             {
-                await Task.Run(() =>
+                // A failed copy is reported, and no project is made from the partial copy.
+                string copyError = await Task.Run(() =>
                 {
                     //Instantiate the progress model and set the initial values.
                     AddFilesProgressViewModel progress = new AddFilesProgressViewModel() { ProgressState = ProgressState.Preparing };
@@ -788,10 +787,26 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                         ViewService.Instance().AddFilesProgress(progress);
                     });
 
-                    DirectoryCopyWithProgress(progress, sourceLocation, Path.Combine(projectFolder, resourceFolderName));
-                    progress.OnProgressCompleted();
-
+                    try
+                    {
+                        DirectoryCopyWithProgress(progress, sourceLocation, Path.Combine(projectFolder, resourceFolderName));
+                        return null;
+                    }
+                    catch (Exception exceptionDetails)
+                    {
+                        return exceptionDetails.Message;
+                    }
+                    finally
+                    {
+                        progress.OnProgressCompleted();
+                    }
                 });
+
+                if (copyError != null)
+                {
+                    ViewService.Instance().ErrorMessageDialog("Not able to copy the add-in files due to following error. \n" + copyError);
+                    return;
+                }
 
                 // After a copy, the project is built from the copied files rather than the
                 // original add-in folder.
@@ -861,7 +876,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             long copiedFilesNumber = 0;
             long totalFilesNumber = allFiles.Length;
 
-            int sourceDirNameLength = sourceDirName.Length;
+            int sourceDirNameLength = sourceDirName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length;
 
             progressInfo.ProgressState = ProgressState.Progressing;
 

@@ -23,8 +23,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 installProgressBarWindow.Show();
                 await Task.Run(() =>
                 {
-                    // The call inside the lambda is not awaited, so whatever it returns is
-                    // discarded; only exceptions thrown synchronously reach the catch blocks.
+                    // BuildPackageAsync builds synchronously inside the task, so the await ends
+                    // once the package is written, and its exceptions reach the catch blocks.
                     projectViewModel.BuildPackageAsync(projectViewModel.ProjectFolder, useSigning);                    
                 });
 

@@ -43,6 +43,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 }
                 string errorMsg = "Internal error while saving project data.\n" + ex.Message;
                 ViewService.Instance().ErrorMessageDialog(errorMsg);
+                return false;
             }
             finally
             {
@@ -53,8 +54,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     installProgressBarWindow.Close();
                 }
             }
-            // Reached after a successful save and also after a caught exception, so an error shown
-            // to the user still returns true.
+            // Reached only after a successful save.
             return true;
         }
     }

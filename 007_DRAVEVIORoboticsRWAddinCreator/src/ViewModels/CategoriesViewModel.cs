@@ -82,10 +82,9 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             if(frvm != null)
             {
                 string oldIdentity = frvm.Identity;
-                // Replace swaps every occurrence of oldProductID in the identity, not only the
-                // prefix. Example: old "A", new "B", identity "A.A1" becomes "B.B1". An empty
-                // oldProductID makes Replace throw ArgumentException.
-                frvm.Identity= oldIdentity.Replace(oldProductID, newProductID);
+                // Only the product prefix is swapped. Example: old "A", new "B", identity "A.A1"
+                // becomes "B.A1".
+                frvm.Identity = oldIdentity.StartsWith(oldProductID + ".") ? newProductID + oldIdentity.Substring(oldProductID.Length) : oldIdentity;
             }
         }
 
@@ -134,6 +133,12 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     FeatureReferenceViewModel newVM = (frvm as FeatureReferenceViewModel);
                     var mBase = newVM as ManifestViewModelBase;
                     DeleteManifestStructureOptions(mBase, FeatDict);
+                    // A removed reference shifts its later siblings down one place.
+                    if (!mfestVMBase.Children.Contains(item))
+                    {
+                        j--;
+                        continue;
+                    }
                    
                     // len is fixed before the removal check, so it is recomputed when the list
                     // shrinks. Without the restart, Children[i] could read past the end of the

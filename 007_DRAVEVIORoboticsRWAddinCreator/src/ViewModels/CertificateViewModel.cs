@@ -126,9 +126,10 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             {
                 this.PublisherCertificateFile = Properties.Settings.Default.PublisherCertFilePath;
             }
-            // A saved thumbprint is looked up only when present; a null result means no matching
-            // certificate that has a private key and is inside its validity window right now.
-            if (!string.IsNullOrEmpty(Properties.Settings.Default.PublisherStoreCertThumbprint))
+            // A saved thumbprint is looked up only when present and the saved file gave no
+            // certificate; a null result means no matching certificate that has a private key and
+            // is inside its validity window right now.
+            if (this.PublisherCertificateObject == null && !string.IsNullOrEmpty(Properties.Settings.Default.PublisherStoreCertThumbprint))
             {
                 this.PublisherCertificateObject = GetCertificateFromStore2(Properties.Settings.Default.PublisherStoreCertThumbprint);
                 if (this.PublisherCertificateObject == null)
@@ -138,7 +139,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     this.RaiseErrorsChanged("PublisherCertificateFile", "Certficate is either invalid or expired");
                 }
             }
-            if (!string.IsNullOrEmpty(Properties.Settings.Default.LicensingStoreCertThumbprint))
+            if (this.LicensingCertificateObject == null && !string.IsNullOrEmpty(Properties.Settings.Default.LicensingStoreCertThumbprint))
             {
                 this.LicensingCertificateObject = GetCertificateFromStore2(Properties.Settings.Default.LicensingStoreCertThumbprint);
                 if (this.LicensingCertificateObject == null)
@@ -764,8 +765,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     }
                 }
             }
-            // Any non-null object is saved as the store thumbprint, even one chosen from a file.
-            if (this.PublisherCertificateObject != null)
+            // Only a certificate chosen from the store is saved as the store thumbprint.
+            if (this.PubCertificateSource == CertificateSource.Store && this.PublisherCertificateObject != null)
             {
                 Properties.Settings.Default.PublisherStoreCertThumbprint = this.PublisherCertificateObject.Thumbprint;
                 Properties.Settings.Default.Save();
@@ -816,8 +817,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     }
                 }
             }
-            // As in the publisher case, the thumbprint is saved whatever the source.
-            if (this.LicensingCertificateObject != null)
+            // As in the publisher case, only a store selection is saved as the thumbprint.
+            if (this.LicCertificateSource == CertificateSource.Store && this.LicensingCertificateObject != null)
             {
                 Properties.Settings.Default.LicensingStoreCertThumbprint = this.LicensingCertificateObject.Thumbprint;
                 Properties.Settings.Default.Save();

@@ -200,26 +200,24 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
         /// </summary>
         public void DisplayConflicts()
         {
-            // Rebuilds every group string from scratch. An identity that no longer resolves adds
-            // null, which concatenates as empty text, so that entry shows only as "; ".
+            // Rebuilds every group string from scratch, one per conflict group, so the two lists
+            // keep their indexes aligned. An identity that no longer resolves adds null, which
+            // concatenates as empty text, so that entry shows only as "; ".
             DisplayConflictGroups.Clear();
             string temp = string.Empty;
             foreach (ProductManifestConflict conf in Conflict)
             {
+                temp = "";
                 if (conf.FeaturesReferencies.Count > 0)
                 {
-                    temp = "";
                     foreach (ProductManifestFeatureReference ftrRef in conf.FeaturesReferencies)
                     {
                         // Format is "Name1; Name2; ", with a trailing separator after each name.
                         temp = temp + GetDisplayName(ftrRef.Identity) + "; ";
                     }
                 }
-                if (!temp.Equals(string.Empty))
-                {
-                    DisplayConflictGroups.Add(temp);
-                    RaisePropertyChanged("DisplayConflictGroups");
-                }
+                DisplayConflictGroups.Add(temp);
+                RaisePropertyChanged("DisplayConflictGroups");
             }
         }
 
@@ -314,7 +312,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 {
                     // If the file cannot be opened or read, the exception below is swallowed and
                     // catlist stays empty, so no dependent products are loaded.
-                    using (FileStream fs = File.Open(filePath, FileMode.Open, FileAccess.ReadWrite))
+                    using (FileStream fs = File.Open(filePath, FileMode.Open, FileAccess.Read))
                     using (StreamReader sr = new StreamReader(fs))
                     {
                         while ((line = sr.ReadLine()) != null)
@@ -473,7 +471,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             {
                 // Duplicates are detected by display name, because the staged options are stored
                 // as names, not identities.
-                if (fr == selectedFeatureItem.DisplayName)
+                if (fr == selectedFeatureItem?.DisplayName)
                 {
                     string errorMsg = "Option already added in the selection.";
                     ViewService.Instance().ErrorMessageDialog(errorMsg);
@@ -483,7 +481,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
 
             // Entries with identity "Group" are headers in the tree and cannot be picked as
             // options.
-            if (SelectedFeatureItem.Identity == "Group")
+            if (SelectedFeatureItem?.Identity == "Group")
             {
                 return;
             }
@@ -681,6 +679,11 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             if (DisplayConflictOptions.Count > 0)
             {
                 AddConflictGroup();
+                // A refused group stays staged, and the selected group is not loaded over it.
+                if (DisplayConflictOptions.Count > 0)
+                {
+                    return;
+                }
             }
 
             if (SelectedConflictGroupItem != null)

@@ -450,7 +450,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 {
                     // Any failure while reading is swallowed. myString then stays empty and no
                     // dependent manifests are loaded.
-                    using (FileStream fs = File.Open(filepath, FileMode.Open, FileAccess.ReadWrite))
+                    using (FileStream fs = File.Open(filepath, FileMode.Open, FileAccess.Read))
                     using (StreamReader sr = new StreamReader(fs))
                     {
                         while (true)

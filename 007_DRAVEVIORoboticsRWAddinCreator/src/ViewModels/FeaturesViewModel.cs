@@ -347,8 +347,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             }
             foreach (FeaturePropertyViewModel feat in Features)
             {
-                // With popups turned off, an identity that lacks the product-id prefix does not
-                // stop validation, because the early return sits inside the popup branch.
+                // An identity that lacks the product-id prefix stops validation, with or without
+                // popups.
                 if (!feat.Identity.StartsWith(productManifestViewModel.ProductDetailsViewModel.ProductId + "."))
                 {
                     if (enablePopup)
@@ -356,8 +356,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                         strMessage = "Option identity should start with " + productManifestViewModel.ProductDetailsViewModel.ProductId + ". \nPlease recheck the option identity :  " + feat.Identity;
                         ViewService.Instance().ErrorMessageDialog(strMessage);
                         SelectedItem = feat;
-                        return false;
                     }
+                    return false;
                 }
                 // When popups are on, an identity equal to the product id shows an error but still
                 // returns true. That return also skips the code that clears IsEdited and sets
@@ -455,7 +455,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 {
                     // Any error while reading data.txt is swallowed, which leaves the path list
                     // empty and imports nothing.
-                    using (FileStream fs = File.Open(prodFile, FileMode.Open, FileAccess.ReadWrite))
+                    using (FileStream fs = File.Open(prodFile, FileMode.Open, FileAccess.Read))
                     {
 
                         using (StreamReader sr = new StreamReader(fs))
@@ -530,7 +530,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                         // A path whose file does not exist leaves the reader null, so no
                         // dictionary entry is made for it.
                         if (productManifestReader != null)
-                            externalProdDepDict.Add(productManifestReader.ProductInfo.Id, featurePropVMList);
+                            externalProdDepDict[productManifestReader.ProductInfo.Id] = featurePropVMList;
                     }
                 }
 
@@ -574,9 +574,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
 
         private FeaturePropertyViewModel selectedItem;
         /// <summary>
-        /// Robot options show instance controls. Reapplying the stored min and max counts turns
-        /// their selection flags back on, and that reapplication goes to every item in
-        /// SelectedItems.
+        /// Robot options show instance controls. The stored min and max counts turn the selected
+        /// option's own selection flags back on; the other selected options keep their counts.
         /// </summary>
         private void SelectedFeatureChanged()
         {
@@ -584,10 +583,14 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             if (selVM.FeatureType == ProductManifestFeatureType.Robot)
             {
                 selVM.IsShowRobotInstances = true;
-                if(!string.IsNullOrEmpty(selVM.MinInstances))
-                    FeaturePropertyViewModel_OnFeatureTypeChange("MinInstances", selVM.MinInstances);
-                if (!string.IsNullOrEmpty(selVM.MaxInstances))
-                    FeaturePropertyViewModel_OnFeatureTypeChange("MaxInstances", selVM.MaxInstances);
+                selVM.OneMinInstSelection = selVM.MinInstances == "1";
+                selVM.TwoMinInstSelection = selVM.MinInstances == "2";
+                selVM.ThreeMinInstSelection = selVM.MinInstances == "3";
+                selVM.FourMinInstSelection = selVM.MinInstances == "4";
+                selVM.OneMaxInstSelection = selVM.MaxInstances == "1";
+                selVM.TwoMaxInstSelection = selVM.MaxInstances == "2";
+                selVM.ThreeMaxInstSelection = selVM.MaxInstances == "3";
+                selVM.FourMaxInstSelection = selVM.MaxInstances == "4";
             }
             else
             {

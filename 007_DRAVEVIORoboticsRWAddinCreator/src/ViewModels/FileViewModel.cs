@@ -176,7 +176,10 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     Bitmap bitmap;
                     try
                     {
-                        bitmap = IconReader.GetFileIcon(this.Source, IconReader.IconSize.Small, false).ToBitmap();
+                        using (var icon = IconReader.GetFileIcon(this.Source, IconReader.IconSize.Small, false))
+                        {
+                            bitmap = icon.ToBitmap();
+                        }
                     }
                     catch
                     {
@@ -189,6 +192,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     // WPF has already copied the pixels into bitmapSource, so the GDI handle can
                     // be freed right away.
                     DeleteObject(hBitmap);
+                    bitmap.Dispose();
                 }
 
                 return this.bitmapSource;

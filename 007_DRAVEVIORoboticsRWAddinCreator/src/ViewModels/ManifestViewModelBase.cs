@@ -133,12 +133,11 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
         }
 
         /// <summary>
-        /// The root is returned itself rather than copied. DeepCopy on a root therefore adds copied
-        /// children to the same root while it is iterating over its children.
+        /// The copy has no parent and no children. DeepCopy attaches both afterwards.
         /// </summary>
         public override ManifestViewModelBase PartialCopy()
         {
-            return this;
+            return new ManifestRootViewModel(Name, null);
         }
     }
 

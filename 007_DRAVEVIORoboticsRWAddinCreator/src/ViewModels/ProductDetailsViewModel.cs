@@ -73,9 +73,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             {
                 ViewService.Instance().IsRobotWare7Addin = true;
                 SemanticVersion semVer;
-                // When parsing fails, the version parts are still copied from semVer as it was
-                // left by TryParse. Build is written to the field there, so it does not rebuild
-                // the version.
+                // When parsing fails, the parts are copied from semVer as TryParse left it into the
+                // fields only, so the stored version is not rebuilt from them.
                 bool versionSuccess = SemanticVersion.TryParse(projectModel.ProductManifest.Product.VersionFormatted, out semVer);
                 if (versionSuccess)
                 {
@@ -90,10 +89,10 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 else
                 {
                     //if converting semantic version is not valid 
-                    Major = semVer.Major.ToString();
-                    Minor = semVer.Minor.ToString();
-                    Patch = semVer.Patch.ToString();
-                    PreRelease = semVer.PreRelease;
+                    major = semVer.Major.ToString();
+                    minor = semVer.Minor.ToString();
+                    patch = semVer.Patch.ToString();
+                    prerelease = semVer.PreRelease;
                     build = semVer.Build;
                 }
             }
@@ -468,7 +467,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 string dependPackagePath = string.Empty;
                 try
                 {
-                    using (FileStream fs = File.Open(filePath, FileMode.Open, FileAccess.ReadWrite))
+                    using (FileStream fs = File.Open(filePath, FileMode.Open, FileAccess.Read))
                     using (StreamReader read = new StreamReader(fs))
                     {
                         string line;
@@ -566,11 +565,11 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 ProductDependentList[index].Name = prName;
 
                 // The platform is built from substrings of the lowercased text. "rcsim" also
-                // contains "rc", so it adds both flags. Without "vc" the earlier flags are kept
-                // and OR'd onto.
+                // contains "rc", so it adds both flags. The earlier flags are cleared first.
                 prPlatform = prPlatform.ToLower();
+                ProductDependentList[index].Platform = 0;
                 if (prPlatform.Contains("vc"))
-                    ProductDependentList[index].Platform = ProductManifestPlatforms.Vc;
+                    ProductDependentList[index].Platform |= ProductManifestPlatforms.Vc;
 
                 if (prPlatform.Contains("rc"))
                     ProductDependentList[index].Platform |= ProductManifestPlatforms.Rc;

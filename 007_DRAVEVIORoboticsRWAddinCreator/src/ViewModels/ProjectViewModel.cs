@@ -192,13 +192,12 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                                 // root folder of the entry.
                                 var destinationfolderNameSplitString = file.Destination.Split('\\');
                                 var existingFolderVersionFormat = string.Empty;
-                                // Only the piece after the first underscore is taken. For example,
-                                // "Tool_1.00.0000.00" gives "1.00.0000.00". A name with more
-                                // underscores yields just the second piece, so the regex test
-                                // fails for it.
+                                // The piece after the last underscore is taken, since a product
+                                // name may hold underscores too. For example, "My_Tool_1.00.0000.00"
+                                // gives "1.00.0000.00".
                                 if (destinationfolderNameSplitString[0].Contains("_"))
                                 {
-                                    existingFolderVersionFormat = destinationfolderNameSplitString[0].Split('_')[1];
+                                    existingFolderVersionFormat = destinationfolderNameSplitString[0].Substring(destinationfolderNameSplitString[0].LastIndexOf('_') + 1);
                                 }
 
                                 //Populating ResourcesViewModel
@@ -542,7 +541,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
 
                         try
                         {
-                            using (FileStream fileStream = File.Open(sourceProjDataPath, FileMode.Open, FileAccess.ReadWrite))
+                            using (FileStream fileStream = File.Open(sourceProjDataPath, FileMode.Open, FileAccess.Read))
                             {
                                 using (StreamReader file = new StreamReader(fileStream))
                                 {
@@ -916,9 +915,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             //Build The package with the valid certificates
             if (useSigning)
             {
-                // A signed build passes ProjectFolder as its output location, while an unsigned
-                // build uses outputFolder.
-                return this.ProjectModel.BuildAndPublishPackage(ProjectFolder, this.CertificateViewModel.PublisherCertificateObject, this.CertificateViewModel.LicensingCertificateObject, this.CertificateViewModel.TimestampServerUrl, true);
+                return this.ProjectModel.BuildAndPublishPackage(outputFolder, this.CertificateViewModel.PublisherCertificateObject, this.CertificateViewModel.LicensingCertificateObject, this.CertificateViewModel.TimestampServerUrl, true);
             }
             else
             {

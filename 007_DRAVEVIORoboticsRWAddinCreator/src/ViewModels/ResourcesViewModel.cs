@@ -143,7 +143,9 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
 
         void VerifyMatchingPeopleEnumerator()
         {
-            var newMatchingPeopleEnumerable = FindMatches(SearchText, RootFolder);
+            // The matches are taken at once, so adding, deleting or renaming files between
+            // searches does not change the collection being walked.
+            var newMatchingPeopleEnumerable = FindMatches(SearchText, RootFolder).ToList();
             matchingResourceEnumerator = newMatchingPeopleEnumerable.GetEnumerator();
         }
 
