@@ -1965,32 +1965,6 @@ namespace OptionManager
         }
 
         /// <summary>
-        /// Verifies whether the maximum usage of a feature is exceeded in the robot selection dbs
-        /// </summary>
-        /// <param name="feature">The feature to check</param>
-        /// <param name="maximumUsage">The max usage for checking already selected feature against max usage </param>
-        /// <returns>Determine whether max usage exceeded or not</returns>
-        private bool IsMaximumUsageExceeded(string feature, int maximumUsage)
-        {
-            int count = 0;
-            for (int i = 1; i <= SELECTIONDB_LAST_ROBOT; i++)
-            {
-                foreach (Feature temp in this.selectionDBs[i])
-                {
-                    if (temp.FeatureId.ToLower(CultureInfo.InvariantCulture) == feature.ToLower(CultureInfo.InvariantCulture))
-                    {
-                        count += 1;
-                        break;
-                    }
-                }
-            }
-
-            // Strictly greater, unlike IsMaximumUsageReached. With a maximum of 2 and two robots
-            // already using the feature, this returns false while the Reached check returns true.
-            return count > maximumUsage;
-        }
-
-        /// <summary>
         /// Checks for the presence of the given feature in any selection db.
         /// </summary>
         /// <param name="feature">The feature to check.</param>
