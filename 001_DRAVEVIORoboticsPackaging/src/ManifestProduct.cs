@@ -28,7 +28,7 @@ namespace DRAVEVIO.Robotics.Packaging
 		}
 
 		public InvalidSigningCertificateException(string message, Exception innerException)
-			: this(message, innerException, (X509Certificate2)null)
+			: this(message, innerException, null)
 		{
 		}
 
@@ -898,7 +898,7 @@ namespace DRAVEVIO.Robotics.Packaging
                 Version version;
 				if (Version.TryParse(value, out version))
 				{
-                    _version = new Version(value);
+                    _version = version;
 					_versionFormatted = value;
 				}
 				else
@@ -1420,14 +1420,7 @@ namespace DRAVEVIO.Robotics.Packaging
 			// The file is opened read-only and closed even when deserialization throws.
 			using (FileStream stream = File.OpenRead(path))
 			{
-				try
-				{
-					return ReadFrom(stream, isSpecification);
-				}
-				catch
-				{
-					throw;
-				}
+				return ReadFrom(stream, isSpecification);
 			}
 		}
 
@@ -1461,14 +1454,7 @@ namespace DRAVEVIO.Robotics.Packaging
 			
 			// The reader is not disposed here, so the caller's stream stays open after reading.
 			TextReader input = new StreamReader(stream);
-			try
-			{
-				return (Manifest)serializer.Deserialize(input);
-			}
-			catch
-			{
-				throw;
-			}
+			return (Manifest)serializer.Deserialize(input);
 		}
 		#endregion
 		#region Members

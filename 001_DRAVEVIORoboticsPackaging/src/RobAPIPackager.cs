@@ -185,8 +185,7 @@ namespace DRAVEVIO.Robotics.Packaging
         {
             get
             {
-                var _split = Platforms.ToString();
-                return _split.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                return Platforms.ToString().Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
             }
             set
             {
@@ -298,8 +297,7 @@ namespace DRAVEVIO.Robotics.Packaging
                 throw new ArgumentNullException("fileName");
             }
 
-            var robotPackage = new RobotPackage(fileName);
-            return robotPackage;
+            return new RobotPackage(fileName);
         }
         
         public static RobotPackage Create()
@@ -314,8 +312,7 @@ namespace DRAVEVIO.Robotics.Packaging
                 throw new ArgumentNullException("manifest");
             }
 
-            var result = new RobotPackage {Manifest = manifest};
-            return result;
+            return new RobotPackage {Manifest = manifest};
         }
         
         public void Close()
@@ -383,14 +380,7 @@ namespace DRAVEVIO.Robotics.Packaging
                         {
                             foreach (ManifestPayloadFile file in this.ResolveFiles(fileSpec, replacementTokens))
                             {
-                                try
-                                {
-                                    payload.OriginalSize += payloadTarOut.WriteFile(file.Source, file.Destination);
-                                }
-                                catch
-                                {
-                                    throw;
-                                }
+                                payload.OriginalSize += payloadTarOut.WriteFile(file.Source, file.Destination);
                             }
                         }
                     }
@@ -700,26 +690,26 @@ namespace DRAVEVIO.Robotics.Packaging
             if (formats == VersionFormat.Major)
             {
                 return String.Format(CultureInfo.InvariantCulture, "{0:0}",
-                                     version.Major == -1 ? 0 : (int?) version.Major);
+                                     version.Major == -1 ? 0 : version.Major);
             }
             if (formats == VersionFormat.MajorAndMinor)
             {
                 return string.Format(CultureInfo.InvariantCulture, "{0:0}.{1:00}",
-                                     version.Major == -1 ? 0 : (int?) version.Major,
-                                     version.Minor == -1 ? 0 : (int?) version.Minor);
+                                     version.Major == -1 ? 0 : version.Major,
+                                     version.Minor == -1 ? 0 : version.Minor);
             }
             if (formats == VersionFormat.MajorAndMinorAndBuild)
             {
                 return string.Format(CultureInfo.InvariantCulture, "{0:0}.{1:00}.{2:0000}",
-                                     version.Major == -1 ? 0 : (int?) version.Major,
-                                     version.Minor == -1 ? 0 : (int?) version.Minor,
-                                     version.Build == -1 ? 0 : (int?) version.Build);
+                                     version.Major == -1 ? 0 : version.Major,
+                                     version.Minor == -1 ? 0 : version.Minor,
+                                     version.Build == -1 ? 0 : version.Build);
             }
             return string.Format(CultureInfo.InvariantCulture, "{0:0}.{1:00}.{2:0000}.{3:00}",
-                                 version.Major == -1 ? 0 : (int?) version.Major,
-                                 version.Minor == -1 ? 0 : (int?) version.Minor,
-                                 version.Build == -1 ? 0 : (int?) version.Build,
-                                 version.Revision == -1 ? 0 : (int?) version.Revision);
+                                 version.Major == -1 ? 0 : version.Major,
+                                 version.Minor == -1 ? 0 : version.Minor,
+                                 version.Build == -1 ? 0 : version.Build,
+                                 version.Revision == -1 ? 0 : version.Revision);
         }
     }
 
@@ -776,14 +766,7 @@ namespace DRAVEVIO.Robotics.Packaging
             }
 
             var result = Path.Combine(Path.GetTempPath(), Path.Combine(folderName, Path.GetRandomFileName()));
-            try
-            {
-                Directory.CreateDirectory(result);
-            }
-            catch (IOException)
-            {
-                throw;
-            }
+            Directory.CreateDirectory(result);
 
             return result;
         }
@@ -843,15 +826,7 @@ namespace DRAVEVIO.Robotics.Packaging.TarWrapper
                 throw new ArgumentNullException("fileName");
             }
 
-            Stream fileStream;
-            try
-            {
-                fileStream = File.Create(fileName);
-            }
-            catch (IOException)
-            {
-                throw;
-            }
+            Stream fileStream = File.Create(fileName);
 
             TarOutputStream tarOutputStream;
             if (compression == Compression.Gzip)
@@ -878,15 +853,7 @@ namespace DRAVEVIO.Robotics.Packaging.TarWrapper
                 throw new ArgumentNullException("fileName");
             }
 
-            Stream fileStream;
-            try
-            {
-                fileStream = File.Open(fileName, FileMode.Open);
-            }
-            catch (IOException)
-            {
-                throw;
-            }
+            Stream fileStream = File.Open(fileName, FileMode.Open);
 
             TarInputStream tarInputStream;
             if (compression == Compression.Gzip)
