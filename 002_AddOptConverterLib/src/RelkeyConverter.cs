@@ -119,12 +119,12 @@ namespace AddOptConverterLib
 				}
 				else if ((item.IsFeature && item.HasSubGroup) || (item.IsGroup && item.HasSubGroup))
 				{
-					var featrenceGroup = new ProductManifestFeatureReferenceWithSubGroup(item.GetFeatureId());
-					var subRelkeyGroup = FindSubGroup(item.SubGroupRefenceId);
+					var featureReferenceGroup = new ProductManifestFeatureReferenceWithSubGroup(item.GetFeatureId());
+					var subRelkeyGroup = FindSubGroup(item.SubGroupReferenceId);
 					var subManifestGroup = new ProductManifestGroup(subRelkeyGroup.DisplayName);
 					BuildGroup(subManifestGroup, subRelkeyGroup);
-					featrenceGroup.Groups.Add(subManifestGroup);
-					manifestGroup.Features.Add(featrenceGroup);
+					featureReferenceGroup.Groups.Add(subManifestGroup);
+					manifestGroup.Features.Add(featureReferenceGroup);
 					if (!FeatureExists(manifest.Features, item.GetFeatureId()))
 					{
 						var manifestFeature = new ProductManifestFeature
@@ -165,7 +165,7 @@ namespace AddOptConverterLib
 						
 						if (item.HasSubGroup)
 						{
-							var subGroup = FindSubGroup(item.SubGroupRefenceId);
+							var subGroup = FindSubGroup(item.SubGroupReferenceId);
 							// When the subgroup's first item is default-selected, picking this
 							// item also requires its single subgroup item, or any one of several.
 							if (subGroup.HasItems && subGroup.Items[0].Constraints.IsDefaultSelected)

@@ -35,11 +35,11 @@ namespace AddOptConverterLib
 			get { return !IsFeature; }
 		}
 
-		public string SubGroupRefenceId { get; set; }
+		public string SubGroupReferenceId { get; set; }
 
 		public bool HasSubGroup
 		{
-			get { return !string.IsNullOrEmpty(SubGroupRefenceId); }
+			get { return !string.IsNullOrEmpty(SubGroupReferenceId); }
 		}
 
 		public RelkeyGroupItemConstraints Constraints { get; set; }

@@ -71,7 +71,7 @@ namespace AddOptConverterLib
                         // reference starting with "/" counts as none.
                         if (result.Length >= 5)
                         {
-                            item.SubGroupRefenceId = result[4].Substring(1)[0] != '/' ? result[4].Substring(1) : string.Empty;
+                            item.SubGroupReferenceId = result[4].Substring(1)[0] != '/' ? result[4].Substring(1) : string.Empty;
                         }
 
                         item.Constraints = new RelkeyGroupItemConstraints(result[1]);
@@ -89,7 +89,7 @@ namespace AddOptConverterLib
                                                       SubGroupId = subGroupId, 
                                                       GroupName = result[0] };
 
-                            relkey.AddGroup(@group);
+                            relkey.AddGroup(group);
 							
 							previousGroupName = result[0];
                         }
@@ -100,7 +100,7 @@ namespace AddOptConverterLib
                                                       Category = "",
                                                       SubGroupId = subGroupId,
                                                       GroupName = result[0] };
-                            relkey.AddGroup(@group);
+                            relkey.AddGroup(group);
 							
 							previousGroupName = result[0];
 							
@@ -108,7 +108,7 @@ namespace AddOptConverterLib
 							
                             if (result.Length >= 5)
                             {
-                                item.SubGroupRefenceId = result[4].Substring(1)[0] != '/' ? result[4].Substring(1) : string.Empty;
+                                item.SubGroupReferenceId = result[4].Substring(1)[0] != '/' ? result[4].Substring(1) : string.Empty;
                             }
 							
                             item.Constraints = new RelkeyGroupItemConstraints(result[1]);
@@ -147,11 +147,9 @@ namespace AddOptConverterLib
             relkeyGroup.AddParent(relkeyGroupItem);
             foreach (var groupItem in relkeyGroup.Items)
             {
+                if (groupItem.HasSubGroup)
                 {
-                    if (groupItem.HasSubGroup)
-                    {
-                        SetParentRelations(relkey, FindSubGroup(relkey, groupItem.SubGroupRefenceId), groupItem);
-                    }
+                    SetParentRelations(relkey, FindSubGroup(relkey, groupItem.SubGroupReferenceId), groupItem);
                 }
             }
         }
