@@ -66,11 +66,11 @@ namespace RWSignTool
         public void Parse(string[] args)
         {
             // One or two dashes, or a slash, make the prefix. For example "--x" and "-x" both capture "x".
-            Regex R = new Regex("^(?:-{1,2}|/)(.*)"); // Parameter Specifier
+            Regex parameterSpecifier = new Regex("^(?:-{1,2}|/)(.*)");
             // At most one leading and one trailing quote is removed, and the two need not match.
             // For example "'abc\"" becomes "abc".
-            Regex R2 = new Regex (@"^['""]?(.*?)['""]?$");                  // Quotation Remover
-            Match M;
+            Regex quotationRemover = new Regex (@"^['""]?(.*?)['""]?$");
+            Match match;
             // ExpectLoose together with CurSwitch tells the loop to take the next argument as a
             // value and to skip prefix matching for it.
             bool ExpectLoose = false;
@@ -83,7 +83,7 @@ namespace RWSignTool
                 {
                     // The value is taken as it stands, even when it starts with a prefix
                     // character, so "-out -x" stores "-x" as the value of "out".
-                    _Parameters[CurSwitch] = R2.Replace(args[i], "$1");
+                    _Parameters[CurSwitch] = quotationRemover.Replace(args[i], "$1");
 
                     CurSwitch = null;
                     ExpectLoose = false;
@@ -91,12 +91,12 @@ namespace RWSignTool
                 }
 
                 // Look for new parameters (- or /)
-                M = R.Match(args[i]);
-                if (M.Success)
+                match = parameterSpecifier.Match(args[i]);
+                if (match.Success)
                 {
                     // The name keeps any colon or value after the prefix, so "-out:file" does not
                     // match a registered "out" and goes to the remaining arguments.
-                    CurSwitch = M.Groups[1].Value;
+                    CurSwitch = match.Groups[1].Value;
                     if (_Switches.Contains(CurSwitch))
                     {
                         // If a value switch is the last argument, nothing is stored for it, and
@@ -114,12 +114,12 @@ namespace RWSignTool
                         ExpectLoose = false;
                         // An unknown prefixed argument is kept whole, prefix included, so callers
                         // see exactly what was typed.
-                        _RemainingArgs.Add(R2.Replace(args[i], "$1"));
+                        _RemainingArgs.Add(quotationRemover.Replace(args[i], "$1"));
                     }
                 }
                 else
                 {
-                    _RemainingArgs.Add(R2.Replace(args[i], "$1"));
+                    _RemainingArgs.Add(quotationRemover.Replace(args[i], "$1"));
                 }
             }
         }
@@ -188,7 +188,7 @@ namespace RWSignTool
         /// </remarks>
         public string[] ParseListParameter(string param)
         {
-            var l = new System.Collections.Generic.List<string>();
+            var values = new System.Collections.Generic.List<string>();
 
             // Empty entries are dropped, so "a;;b;" yields two items and an empty string yields an
             // empty array.
@@ -198,15 +198,15 @@ namespace RWSignTool
                 // missing file throws here.
                 if (s.StartsWith("@"))
                 {
-                    l.AddRange(System.IO.File.ReadAllLines(s.Substring(1)));
+                    values.AddRange(System.IO.File.ReadAllLines(s.Substring(1)));
                 }
                 else
                 {
-                    l.Add(s);
+                    values.Add(s);
                 }
             }
 
-            return l.ToArray();
+            return values.ToArray();
         }
 
 

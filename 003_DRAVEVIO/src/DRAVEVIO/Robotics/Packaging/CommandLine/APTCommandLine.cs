@@ -122,12 +122,12 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                         // has already incremented before naming the payload root folder.
                         if (applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.ProductManifestVersion == "2.0")
                         {
-                            var currentversion = new DRAVEVIO.Robotics.RIM.SemanticVersion(applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionFormatted);
+                            var currentversion = new SemanticVersion(applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionFormatted);
                             // Only the patch is bumped, and pre-release and build are kept. For
                             // example 1.2.3-beta+7 becomes 1.2.4-beta+7.
-                            var newversion = new DRAVEVIO.Robotics.RIM.SemanticVersion(currentversion.Major, currentversion.Minor, currentversion.Patch + 1, currentversion.PreRelease, currentversion.Build);
+                            var newversion = new SemanticVersion(currentversion.Major, currentversion.Minor, currentversion.Patch + 1, currentversion.PreRelease, currentversion.Build);
                             applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionFormatted = newversion.ToString();
-                            applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionName = new DRAVEVIO.Robotics.RIM.SemanticVersion(newversion.Major, newversion.Minor, newversion.Patch, newversion.PreRelease, "").ToString();
+                            applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionName = new SemanticVersion(newversion.Major, newversion.Minor, newversion.Patch, newversion.PreRelease, "").ToString();
                         }
                     }
 
@@ -135,15 +135,15 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                     {
                         if (applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.ProductManifestVersion == "2.0")
                         {
-                            DRAVEVIO.Robotics.RIM.SemanticVersion sv = default(DRAVEVIO.Robotics.RIM.SemanticVersion);
-                            if (DRAVEVIO.Robotics.RIM.SemanticVersion.TryParse(parameters["-version"].ToString(),out sv))
+                            SemanticVersion semanticVersion = default(SemanticVersion);
+                            if (SemanticVersion.TryParse(parameters["-version"],out semanticVersion))
                             {
                                 // The formatted version keeps the string as typed, including build
                                 // metadata, while VersionName drops the metadata. For example
                                 // "1.2.3+abc" gives a VersionName of "1.2.3".
-                                applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionFormatted = parameters["-version"].ToString();
+                                applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionFormatted = parameters["-version"];
                                 // Remove the build metadata from the semantic version
-                                applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionName = new DRAVEVIO.Robotics.RIM.SemanticVersion(sv.Major, sv.Minor,sv.Patch, sv.PreRelease, "").ToString();
+                                applicationViewModel.ProjectViewModel.ProjectModel.ProductManifest.Product.VersionName = new SemanticVersion(semanticVersion.Major, semanticVersion.Minor,semanticVersion.Patch, semanticVersion.PreRelease, "").ToString();
                             }
                             else 
                             {
@@ -157,7 +157,7 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                             // The project view model's constructor has already set a valid
                             // System.Version.
                             System.Version parsedVersion = null;
-                            if (!System.Version.TryParse(parameters["-version"].ToString(), out parsedVersion))
+                            if (!System.Version.TryParse(parameters["-version"], out parsedVersion))
                             {
                                 Console.WriteLine("Provided version is not in correct string format, original version restored. ");
                             }
@@ -238,7 +238,7 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
             // indexing the empty array throws.
             var informationalVersion = Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyInformationalVersionAttribute), false)
                                     as AssemblyInformationalVersionAttribute[];
-            string splashMessage1 = "RobotWare Add-in Packaging Tool CLI (" + informationalVersion[0].InformationalVersion + ")" + Environment.NewLine + Environment.NewLine;
+            string splashMessage = "RobotWare Add-in Packaging Tool CLI (" + informationalVersion[0].InformationalVersion + ")" + Environment.NewLine + Environment.NewLine;
             string options = "Options (argument and its value shall be separated by a colon):" + Environment.NewLine +
                              "  -h                     Displays help text for APT commandline switches." + Environment.NewLine +
                              "  -projectfilename       Project file name." + Environment.NewLine +
@@ -257,7 +257,7 @@ namespace DRAVEVIO.Robotics.Packaging.CommandLine
                              "    APTCommandLine -projectfilename:ProjectFile.rpkproj -outputfolder:\"c:\\projectoutput\\" + Environment.NewLine +
                              "    APTCommandLine -projectfilename:ProjectFile.rpkproj –pubcertfile:publishercertificate.pfx  –liccertfile:licensecertificate.pfx –timestampurl:http://timestamp.verisign.com/scripts/timestamp.dll -outputfolder:\"c:\\projectoutput\\\"";
 
-            System.Console.WriteLine(splashMessage1 + options);
+            System.Console.WriteLine(splashMessage + options);
             System.Console.WriteLine(example);
         }
 
