@@ -13,12 +13,12 @@ namespace SoldeVex
     {
         private const int MessageEncoding = 0x00010001; // X509_ASN_ENCODING | PKCS_7_ASN_ENCODING
         private const int DetachedFlag = 4;
-        private const int AddSignerUnauthenticatedAttribute = 8;
-        private const int AddCertificate = 10;
+        private const int AddSignerUnauthenticatedAttributeControl = 8;
+        private const int AddCertificateControl = 10;
         private const int PkcsAttribute = 22;
         private const string CounterSignatureOid = "1.2.840.113549.1.9.6";
 
-        public enum ContentType
+        public enum MessageParameter
         {
             CertificateCount = 11,
             Certificate = 12,
@@ -35,19 +35,19 @@ namespace SoldeVex
         [StructLayout(LayoutKind.Sequential)]
         public struct DataBlob
         {
-            public int nLength;
-            public IntPtr pBytes;
+            public int Length;
+            public IntPtr Data;
         }
 
         /// <summary>The time-stamp request: algorithm, content type, content and attributes.</summary>
         [StructLayout(LayoutKind.Sequential)]
-        public struct EncodeInfo
+        public struct TimestampRequest
         {
-            [MarshalAs(UnmanagedType.LPStr)] public string Reference;
-            [MarshalAs(UnmanagedType.LPStr)] public string Label;
-            public DataBlob Blob;
-            public int Flags;
-            public IntPtr Handle;
+            [MarshalAs(UnmanagedType.LPStr)] public string TimestampAlgorithm;
+            [MarshalAs(UnmanagedType.LPStr)] public string ContentType;
+            public DataBlob Content;
+            public int AttributeCount;
+            public IntPtr Attributes;
         }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -84,12 +84,12 @@ namespace SoldeVex
         [DllImport("crypt32.dll", SetLastError = true)]
         private static extern bool CryptEncodeObject(int encoding, IntPtr structType, IntPtr structInfo, byte[] encoded, ref int length);
 
-        public static IntPtr EncodeSignedCms(SignedCms message)
+        public static IntPtr OpenSignedCms(SignedCms message)
         {
-            return EncodeMessage(message.Encode(), message.Detached);
+            return OpenMessage(message.Encode(), message.Detached);
         }
 
-        public static IntPtr EncodeMessage(byte[] encodedMessage, bool detached)
+        public static IntPtr OpenMessage(byte[] encodedMessage, bool detached)
         {
             IntPtr message = CryptMsgOpenToDecode(MessageEncoding, detached ? DetachedFlag : 0, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
             if (message == IntPtr.Zero)
@@ -103,31 +103,31 @@ namespace SoldeVex
             return message;
         }
 
-        public static byte[] EncodeObject(IntPtr message, ContentType contentType)
+        public static byte[] GetParameter(IntPtr message, MessageParameter parameter)
         {
-            return EncodeObjectSized(message, contentType, 0);
+            return GetParameter(message, parameter, 0);
         }
 
-        public static byte[] EncodeObjectSized(IntPtr message, ContentType contentType, int index)
+        public static byte[] GetParameter(IntPtr message, MessageParameter parameter, int index)
         {
             int length = 0;
-            if (!CryptMsgGetParam(message, (int)contentType, index, null, ref length))
+            if (!CryptMsgGetParam(message, (int)parameter, index, null, ref length))
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             byte[] data = new byte[length];
-            if (!CryptMsgGetParam(message, (int)contentType, index, data, ref length))
+            if (!CryptMsgGetParam(message, (int)parameter, index, data, ref length))
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             Array.Resize(ref data, length);
             return data;
         }
 
         /// <summary>Wraps an encoded signer as a counter-signature attribute.</summary>
-        public static byte[] DecodeObjectBytes(byte[] encodedSigner)
+        public static byte[] EncodeCounterSignatureAttribute(byte[] encodedSigner)
         {
             GCHandle signer = GCHandle.Alloc(encodedSigner, GCHandleType.Pinned);
             IntPtr blob = IntPtr.Zero;
             try
             {
-                blob = ToUnmanaged(new DataBlob { nLength = encodedSigner.Length, pBytes = signer.AddrOfPinnedObject() });
+                blob = ToUnmanaged(new DataBlob { Length = encodedSigner.Length, Data = signer.AddrOfPinnedObject() });
                 return Encode((IntPtr)PkcsAttribute, new Attribute { ObjectId = CounterSignatureOid, ValueCount = 1, Values = blob });
             }
             finally
@@ -138,16 +138,16 @@ namespace SoldeVex
         }
 
         /// <summary>Adds an encoded attribute to the unauthenticated attributes of the first signer.</summary>
-        public static void ApplyControlData(IntPtr message, byte[] encodedAttribute)
+        public static void AddUnauthenticatedAttribute(IntPtr message, byte[] encodedAttribute)
         {
             GCHandle data = GCHandle.Alloc(encodedAttribute, GCHandleType.Pinned);
             try
             {
-                Control(message, AddSignerUnauthenticatedAttribute, new UnauthenticatedAttribute
+                Control(message, AddSignerUnauthenticatedAttributeControl, new UnauthenticatedAttribute
                 {
                     Size = Marshal.SizeOf(typeof(UnauthenticatedAttribute)),
                     SignerIndex = 0,
-                    Blob = new DataBlob { nLength = encodedAttribute.Length, pBytes = data.AddrOfPinnedObject() }
+                    Blob = new DataBlob { Length = encodedAttribute.Length, Data = data.AddrOfPinnedObject() }
                 });
             }
             finally
@@ -157,12 +157,12 @@ namespace SoldeVex
         }
 
         /// <summary>Adds an encoded certificate to the message.</summary>
-        public static void SetControlBuffer(IntPtr message, byte[] encodedCertificate)
+        public static void AddCertificate(IntPtr message, byte[] encodedCertificate)
         {
             GCHandle data = GCHandle.Alloc(encodedCertificate, GCHandleType.Pinned);
             try
             {
-                Control(message, AddCertificate, new DataBlob { nLength = encodedCertificate.Length, pBytes = data.AddrOfPinnedObject() });
+                Control(message, AddCertificateControl, new DataBlob { Length = encodedCertificate.Length, Data = data.AddrOfPinnedObject() });
             }
             finally
             {
@@ -170,15 +170,15 @@ namespace SoldeVex
             }
         }
 
-        public static void FreeMessage(IntPtr message)
+        public static void CloseMessage(IntPtr message)
         {
             if (message != IntPtr.Zero)
                 CryptMsgClose(message);
         }
 
-        public static byte[] EncodeStructure(StructureType structureType, EncodeInfo info)
+        public static byte[] EncodeStructure(StructureType structureType, TimestampRequest request)
         {
-            return Encode((IntPtr)structureType, info);
+            return Encode((IntPtr)structureType, request);
         }
 
         private static void Control<T>(IntPtr message, int controlType, T parameter) where T : struct

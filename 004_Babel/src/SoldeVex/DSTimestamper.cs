@@ -18,70 +18,70 @@ namespace SoldeVex {
         }
 
         public SignedCms Timestamp(SignedCms inputMessage) {
-            IntPtr memoryPointer = IntPtr.Zero;
-            IntPtr timestampResponsePtr = IntPtr.Zero;
+            IntPtr signedMessage = IntPtr.Zero;
+            IntPtr timestampResponse = IntPtr.Zero;
 
             try {
-                memoryPointer = CryptMessage.EncodeSignedCms(inputMessage);
+                signedMessage = CryptMessage.OpenSignedCms(inputMessage);
 
                 byte[] timestampRequestBytes,
                         responseBytes,
                         signerBytes,
-                        controlBytes,
+                        attributeBytes,
                         pkcs7TimestampBytes;
 
                 int certificateCount,
                     certificateIndex;
 
                 // 1) Create the TIMESTAMPREQUEST message
-                timestampRequestBytes = CreateTimestampRequestMessage(memoryPointer);
+                timestampRequestBytes = CreateTimestampRequestMessage(signedMessage);
 
                 // 2) Send the TIMESTAMPREQUEST message to the timestamp server over HTTP
                 responseBytes = SendTimestampRequest(timestampRequestBytes);
 
-                timestampResponsePtr = CryptMessage.EncodeMessage(responseBytes, false);
+                timestampResponse = CryptMessage.OpenMessage(responseBytes, false);
 
-                signerBytes = CryptMessage.EncodeObject(timestampResponsePtr, CryptMessage.ContentType.EncodedSigner);
-                controlBytes = CryptMessage.DecodeObjectBytes(signerBytes);
-                CryptMessage.ApplyControlData(memoryPointer, controlBytes);
+                signerBytes = CryptMessage.GetParameter(timestampResponse, CryptMessage.MessageParameter.EncodedSigner);
+                attributeBytes = CryptMessage.EncodeCounterSignatureAttribute(signerBytes);
+                CryptMessage.AddUnauthenticatedAttribute(signedMessage, attributeBytes);
 
-                certificateCount = BitConverter.ToInt32(CryptMessage.EncodeObject(timestampResponsePtr, CryptMessage.ContentType.CertificateCount), 0);
+                certificateCount = BitConverter.ToInt32(CryptMessage.GetParameter(timestampResponse, CryptMessage.MessageParameter.CertificateCount), 0);
                 certificateIndex = 0;
 
                 while (certificateIndex < certificateCount) {
-                    var nextCertificate = CryptMessage.EncodeObjectSized(timestampResponsePtr, CryptMessage.ContentType.Certificate, certificateIndex);
-                    CryptMessage.SetControlBuffer(memoryPointer, nextCertificate);
+                    var nextCertificate = CryptMessage.GetParameter(timestampResponse, CryptMessage.MessageParameter.Certificate, certificateIndex);
+                    CryptMessage.AddCertificate(signedMessage, nextCertificate);
                     certificateIndex += 1;
                 }
 
                 // return the timestamped message
-                pkcs7TimestampBytes = CryptMessage.EncodeObject(memoryPointer, CryptMessage.ContentType.EncodedMessage);
+                pkcs7TimestampBytes = CryptMessage.GetParameter(signedMessage, CryptMessage.MessageParameter.EncodedMessage);
                 var timestampedMessage = new SignedCms(inputMessage.ContentInfo, inputMessage.Detached);
                 timestampedMessage.Decode(pkcs7TimestampBytes);
 
                 return timestampedMessage;
             } finally {
-                CryptMessage.FreeMessage(timestampResponsePtr);
-                CryptMessage.FreeMessage(memoryPointer);
+                CryptMessage.CloseMessage(timestampResponse);
+                CryptMessage.CloseMessage(signedMessage);
             }
         }
 
-        private byte[] CreateTimestampRequestMessage(IntPtr SignedCmsPtr) {
+        private byte[] CreateTimestampRequestMessage(IntPtr signedMessage) {
             GCHandle pinnedByteArray = new GCHandle();
             byte[] encodedRequest = new byte[0];
             try {
-                byte[] digestBytes = CryptMessage.EncodeObject(SignedCmsPtr, CryptMessage.ContentType.EncryptedDigest);
+                byte[] digestBytes = CryptMessage.GetParameter(signedMessage, CryptMessage.MessageParameter.EncryptedDigest);
 
                 pinnedByteArray = GCHandle.Alloc(digestBytes, GCHandleType.Pinned);
-                CryptMessage.EncodeInfo data = new CryptMessage.EncodeInfo();
-                data.Reference = "1.3.6.1.4.1.311.3.2.1";
-                data.Label = StringLookup.le(10050);
-                data.Blob.nLength = digestBytes.Length;
-                data.Blob.pBytes = pinnedByteArray.AddrOfPinnedObject();
-                data.Flags = 0;
-                data.Handle = IntPtr.Zero;
+                CryptMessage.TimestampRequest request = new CryptMessage.TimestampRequest();
+                request.TimestampAlgorithm = "1.3.6.1.4.1.311.3.2.1";
+                request.ContentType = StringLookup.le(10050);
+                request.Content.Length = digestBytes.Length;
+                request.Content.Data = pinnedByteArray.AddrOfPinnedObject();
+                request.AttributeCount = 0;
+                request.Attributes = IntPtr.Zero;
 
-                encodedRequest = CryptMessage.EncodeStructure(CryptMessage.StructureType.TimestampRequest, data);
+                encodedRequest = CryptMessage.EncodeStructure(CryptMessage.StructureType.TimestampRequest, request);
             } finally {
 
                 // Free the data
@@ -121,18 +121,18 @@ namespace SoldeVex {
             byte[] block = new byte[0];
 
             try {
-                var twaResponse = request.GetResponse() as HttpWebResponse;
+                var response = request.GetResponse() as HttpWebResponse;
 
                 // If the request wasn't accepted, we throw an exception.
-                if (twaResponse.StatusCode != HttpStatusCode.OK) {
-                    throw new Exception(string.Format("Timestamp server sent the following response: {0}", twaResponse.StatusCode));
+                if (response.StatusCode != HttpStatusCode.OK) {
+                    throw new Exception(string.Format("Timestamp server sent the following response: {0}", response.StatusCode));
                 }
 
                 // Get the output stream as we're expecting base64 encoded ASN1 data.
-                var tmpStream = twaResponse.GetResponseStream();
+                var responseStream = response.GetResponseStream();
 
                 // Populate our block.
-                block = new byte[twaResponse.ContentLength];
+                block = new byte[response.ContentLength];
 
                 // Keep track of how many bytes we've read.
                 int numBytesRead = 0,
@@ -140,21 +140,21 @@ namespace SoldeVex {
 
                 // Loop until we've emptied the stream.
                 do {
-                    numBytesRead = tmpStream.Read(block, totalBytes, (int)(twaResponse.ContentLength - totalBytes));
+                    numBytesRead = responseStream.Read(block, totalBytes, (int)(response.ContentLength - totalBytes));
                     totalBytes += numBytesRead;
                 } while (numBytesRead > 0);
 
-                tmpStream.Close();
+                responseStream.Close();
 
                 buffer = Convert.FromBase64String(Encoding.ASCII.GetString(block));
 
                 // Return
                 return buffer;
             } catch (WebException webExc) {
-                var wResponse = webExc.Response as HttpWebResponse;
+                var errorResponse = webExc.Response as HttpWebResponse;
                 throw new CryptographicException(string.Format(
                     "Timestamp server failed with the following error: \"{0}\".",
-                    (wResponse != null ? wResponse.StatusDescription : "")), webExc);
+                    (errorResponse != null ? errorResponse.StatusDescription : "")), webExc);
             } catch (FormatException) {
                 throw new CryptographicException(string.Format("Invalid base64 string: {0}", Encoding.ASCII.GetString(block)));
             } catch (Exception e) {
@@ -206,10 +206,10 @@ namespace SoldeVex {
                     var contentBytes = new Byte[0];
 
                     try {
-                        message = CryptMessage.EncodeSignedCms(inputMessage);
-                        contentBytes = CryptMessage.EncodeObject(message, CryptMessage.ContentType.EncryptedDigest);
+                        message = CryptMessage.OpenSignedCms(inputMessage);
+                        contentBytes = CryptMessage.GetParameter(message, CryptMessage.MessageParameter.EncryptedDigest);
                     } finally {
-                        CryptMessage.FreeMessage(message);
+                        CryptMessage.CloseMessage(message);
                     }
 
                     using (var hasher = HashAlgorithm.Create(timestampCounterSignerInfo.DigestAlgorithm.FriendlyName)) {
