@@ -52,82 +52,82 @@ namespace LicenseManager
         {
             var doc = new XmlDocument();
 
-            var newChild = doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
+            doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
 
             // The writer appends straight into the document through its navigator, so nothing
             // shows up in the document until the writer is closed.
-            var xw = (XmlWriter)doc.CreateNavigator().AppendChild();
+            var writer = doc.CreateNavigator().AppendChild();
 
             try
             {
-                xw.WriteStartElement("infragistics");
-                xw.WriteAttributeString("productVersion", "1.0");
+                writer.WriteStartElement("infragistics");
+                writer.WriteAttributeString("productVersion", "1.0");
 
-                xw.WriteStartElement("info");
+                writer.WriteStartElement("info");
 
                 Guid guid = Guid.NewGuid();
 
-                xw.WriteStartElement("guid");
+                writer.WriteStartElement("guid");
                 // Values are written raw, so an issuer, site id or serial number holding markup
                 // characters ends up in the document as markup.
-                xw.WriteRaw(guid.ToString());
-                xw.WriteEndElement();
+                writer.WriteRaw(guid.ToString());
+                writer.WriteEndElement();
 
-                xw.WriteStartElement("issuer");
-                xw.WriteRaw(licenseData.Issuer);
-                xw.WriteEndElement();
+                writer.WriteStartElement("issuer");
+                writer.WriteRaw(licenseData.Issuer);
+                writer.WriteEndElement();
 
-                xw.WriteStartElement("creationDate");
+                writer.WriteStartElement("creationDate");
                 // The date uses the current culture's default format, so the stored text differs
                 // between machines with different culture settings.
-                xw.WriteRaw(licenseData.CreationDate.ToString());
-                xw.WriteEndElement();
+                writer.WriteRaw(licenseData.CreationDate.ToString());
+                writer.WriteEndElement();
 
                 // The siteId element is left out when the site id is empty, and the reader then
                 // sets SiteId to null.
                 if (!string.IsNullOrEmpty(licenseData.SiteId))
                 {
-                    xw.WriteStartElement("siteId");
-                    xw.WriteRaw(licenseData.SiteId);
-                    xw.WriteEndElement();
+                    writer.WriteStartElement("siteId");
+                    writer.WriteRaw(licenseData.SiteId);
+                    writer.WriteEndElement();
                 }
 
-                xw.WriteStartElement("serialNumber");
-                xw.WriteRaw(licenseData.SerialNumber);
-                xw.WriteEndElement();
+                writer.WriteStartElement("serialNumber");
+                writer.WriteRaw(licenseData.SerialNumber);
+                writer.WriteEndElement();
 
-                xw.WriteEndElement();
+                writer.WriteEndElement();
 
-                xw.WriteStartElement("products");
+                writer.WriteStartElement("products");
                 foreach (var productLicense in licenseData.Products)
                 {
-                    xw.WriteStartElement("product");
+                    writer.WriteStartElement("product");
 
-                    xw.WriteAttributeString("productName", productLicense.ProductName);
-                    xw.WriteAttributeString("productVersion", productLicense.ProductVersion);
-                    xw.WriteAttributeString("productId", productLicense.ProductId);
+                    writer.WriteAttributeString("productName", productLicense.ProductName);
+                    writer.WriteAttributeString("productVersion", productLicense.ProductVersion);
+                    writer.WriteAttributeString("productId", productLicense.ProductId);
 
 
-                    xw.WriteStartElement("features");
-                    foreach (var info in productLicense.Features)
+                    writer.WriteStartElement("features");
+                    foreach (var feature in productLicense.Features)
                     {
-                        xw.WriteStartElement("feature");
+                        writer.WriteStartElement("feature");
 
                         // The feature id goes into an attribute named productId; the reader looks
                         // for that same attribute name on feature elements.
-                        xw.WriteAttributeString("productId", info.Id);
-                        xw.WriteAttributeString("displayName", info.DisplayName);
+                        writer.WriteAttributeString("productId", feature.Id);
+                        writer.WriteAttributeString("displayName", feature.DisplayName);
 
-                        xw.WriteEndElement();
+                        writer.WriteEndElement();
                     }
-                    xw.WriteEndElement();
+                    writer.WriteEndElement();
 
 
-                    xw.WriteEndElement();
+                    writer.WriteEndElement();
                 }
-                xw.WriteEndElement();
+                writer.WriteEndElement();
 
-                xw.WriteEndElement();
+                writer.WriteEndElement();
             }
             catch (Exception e)
             {
@@ -139,8 +139,8 @@ namespace LicenseManager
             {
                 // Closing the writer commits the written nodes into the document, so it has to
                 // happen before the document is returned.
-                if (xw != null)
-                    xw.Close();
+                if (writer != null)
+                    writer.Close();
             }
 
             return doc;
