@@ -28,8 +28,6 @@ namespace OptionManager
         public const string Runtime = "runtime";
         public const string Onsite = "onsite";
         public const string Onsitepreview = "onsitepreview";
-        public const int Zero = 0;
-        public const int NumberOne = 1;
     }
 
     /// <summary>

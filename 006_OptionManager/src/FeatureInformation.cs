@@ -75,13 +75,13 @@ namespace OptionManager
 
         {
 
-            var _xmlNodeDoc = Utility.ReadXmlFile(productManifestFilePath);
+            var xmlNodeDoc = Utility.ReadXmlFile(productManifestFilePath);
 
 
 
             // Only feature elements directly under the root features element are read; the same
             // selection is repeated in the stream overload below.
-            var xmlNodeList = _xmlNodeDoc.CreateNavigator().Select("/productManifest/features/feature");
+            var xmlNodeList = xmlNodeDoc.CreateNavigator().Select("/productManifest/features/feature");
 
 
 
@@ -110,11 +110,11 @@ namespace OptionManager
         {
 
             // The stream is read from its start, and its position is left as it was.
-            var _xmlNodeDoc = Utility.ReadXmlFile(productManifest);
+            var xmlNodeDoc = Utility.ReadXmlFile(productManifest);
 
 
 
-            var xmlNodeList = _xmlNodeDoc.CreateNavigator().Select("/productManifest/features/feature");
+            var xmlNodeList = xmlNodeDoc.CreateNavigator().Select("/productManifest/features/feature");
 
 
 
@@ -182,152 +182,140 @@ namespace OptionManager
 
 
 
-            try
+
+            feature.Id = node.GetAttribute("id", "");
+
+            feature.Name = node.GetAttribute("name", "");
+
+            // A missing attribute reads as an empty string and so gives false; matching is
+            // case-insensitive, so "True" counts too.
+            feature.IsRequiresLicense = node.GetAttribute("requireLicensing", "").ToLower(new CultureInfo("en-US", true)) == "true";
+
+            tempVariable = node.GetAttribute("isInternal", "");
+
+            // Assigned only when present, keeping the field's false default when the attribute
+            // is left out.
+            if (string.IsNullOrEmpty(tempVariable) == false)
 
             {
 
-                feature.Id = node.GetAttribute("id", "");
+                feature.IsInternal = node.GetAttribute("isInternal", "").ToLower(new CultureInfo("en-US", true)) == "true";
 
-                feature.Name = node.GetAttribute("name", "");
+            }
 
-                // A missing attribute reads as an empty string and so gives false; matching is
-                // case-insensitive, so "True" counts too.
-                feature.IsRequiresLicense = node.GetAttribute("requireLicensing", "").ToLower(new CultureInfo("en-US", true)) == "true";
+            tempVariable = node.GetAttribute("isSelectionLocked", "");
 
-                tempVariable = node.GetAttribute("isInternal", "");
+            if (string.IsNullOrEmpty(tempVariable) == false)
 
-                // Assigned only when present, keeping the field's false default when the attribute
-                // is left out.
-                if (string.IsNullOrEmpty(tempVariable) == false)
+            {
 
-                {
+                feature.IsSelectionLocked = node.GetAttribute("isSelectionLocked", "").ToLower(new CultureInfo("en-US", true)) == "true";
 
-                    feature.IsInternal = node.GetAttribute("isInternal", "").ToLower(new CultureInfo("en-US", true)) == "true";
+            }
 
-                }
+            tempVariable = node.GetAttribute("isDefaultSelected", "");
 
-                tempVariable = node.GetAttribute("isSelectionLocked", "");
+            if (string.IsNullOrEmpty(tempVariable) == false)
 
-                if (string.IsNullOrEmpty(tempVariable) == false)
+            {
 
-                {
-
-                    feature.IsSelectionLocked = node.GetAttribute("isSelectionLocked", "").ToLower(new CultureInfo("en-US", true)) == "true";
-
-                }
-
-                tempVariable = node.GetAttribute("isDefaultSelected", "");
-
-                if (string.IsNullOrEmpty(tempVariable) == false)
-
-                {
-
-                    feature.isDefaultSelected = node.GetAttribute("isDefaultSelected", "").ToLower(new CultureInfo("en-US", true)) == "true";
-
-                }
-
-
-
-                tempVariable = node.GetAttribute("minimumUsage", "");
-
-                if (string.IsNullOrEmpty(tempVariable) == false)
-
-                {
-
-                    // Convert.ToInt16 throws FormatException on non-numeric text and
-                    // OverflowException outside -32768..32767, which ends parsing of the whole
-                    // manifest, not just this feature.
-                    feature.MinimumUsage = Convert.ToInt16(node.GetAttribute("minimumUsage", "").ToLower(new CultureInfo("en-US", true)));
-
-                }
-
-
-
-                tempVariable = node.GetAttribute("maximumUsage", "");
-
-                if (string.IsNullOrEmpty(tempVariable) == false)
-
-                {
-
-                    feature.MaximumUsage = Convert.ToInt16(node.GetAttribute("maximumUsage", "").ToLower(new CultureInfo("en-US", true)));
-
-                }
-
-
-
-                // Substring match, so any classification text that contains robotwareOption is
-                // taken; it is tested before productManifestSnippet, so a value holding both ends
-                // up as robotwareOption.
-                if (node.GetAttribute("classification", "").Contains("robotwareOption"))
-
-                {
-
-                    feature.Classification = FeatureType.robotwareOption;
-
-                    // Only limits absent from the XML are defaulted, so a feature with neither
-                    // attribute gets 1 and 2, while an explicit minimumUsage="0" stays 0.
-                    if (feature.MinimumUsage == null)
-
-                    {
-
-                        feature.MinimumUsage = 1;
-
-                    }
-
-
-
-                    if (feature.MaximumUsage == null)
-
-                    {
-
-                        feature.MaximumUsage = 2;
-
-                    }
-
-                }
-
-                else if (node.GetAttribute("classification", "").Contains("productManifestSnippet"))
-
-                {
-
-                    // Any other or missing classification leaves Classification at the enum's
-                    // default value and the usage limits null.
-                    feature.Classification = FeatureType.productManifestSnippet;
-
-                    if (feature.MinimumUsage == null)
-
-                    {
-
-                        feature.MinimumUsage = 1;
-
-                    }
-
-
-
-                    if (feature.MaximumUsage == null)
-
-                    {
-
-                        feature.MaximumUsage = 2;
-
-                    }
-
-                }
-
-
-
-                // Picks up only data elements that are direct children of this feature.
-                feature._idKeyData = CreateFeatureIdKeyDataInformation(node.Select("data"));
+                feature.isDefaultSelected = node.GetAttribute("isDefaultSelected", "").ToLower(new CultureInfo("en-US", true)) == "true";
 
             }
 
 
 
-            finally
+            tempVariable = node.GetAttribute("minimumUsage", "");
+
+            if (string.IsNullOrEmpty(tempVariable) == false)
 
             {
 
+                // Convert.ToInt16 throws FormatException on non-numeric text and
+                // OverflowException outside -32768..32767, which ends parsing of the whole
+                // manifest, not just this feature.
+                feature.MinimumUsage = Convert.ToInt16(node.GetAttribute("minimumUsage", "").ToLower(new CultureInfo("en-US", true)));
+
             }
+
+
+
+            tempVariable = node.GetAttribute("maximumUsage", "");
+
+            if (string.IsNullOrEmpty(tempVariable) == false)
+
+            {
+
+                feature.MaximumUsage = Convert.ToInt16(node.GetAttribute("maximumUsage", "").ToLower(new CultureInfo("en-US", true)));
+
+            }
+
+
+
+            // Substring match, so any classification text that contains robotwareOption is
+            // taken; it is tested before productManifestSnippet, so a value holding both ends
+            // up as robotwareOption.
+            if (node.GetAttribute("classification", "").Contains("robotwareOption"))
+
+            {
+
+                feature.Classification = FeatureType.robotwareOption;
+
+                // Only limits absent from the XML are defaulted, so a feature with neither
+                // attribute gets 1 and 2, while an explicit minimumUsage="0" stays 0.
+                if (feature.MinimumUsage == null)
+
+                {
+
+                    feature.MinimumUsage = 1;
+
+                }
+
+
+
+                if (feature.MaximumUsage == null)
+
+                {
+
+                    feature.MaximumUsage = 2;
+
+                }
+
+            }
+
+            else if (node.GetAttribute("classification", "").Contains("productManifestSnippet"))
+
+            {
+
+                // Any other or missing classification leaves Classification at the enum's
+                // default value and the usage limits null.
+                feature.Classification = FeatureType.productManifestSnippet;
+
+                if (feature.MinimumUsage == null)
+
+                {
+
+                    feature.MinimumUsage = 1;
+
+                }
+
+
+
+                if (feature.MaximumUsage == null)
+
+                {
+
+                    feature.MaximumUsage = 2;
+
+                }
+
+            }
+
+
+
+            // Picks up only data elements that are direct children of this feature.
+            feature._idKeyData = CreateFeatureIdKeyDataInformation(node.Select("data"));
+
 
 
 
@@ -355,7 +343,7 @@ namespace OptionManager
 
             // Each data element yields one entry; a missing key or id attribute gives an empty
             // string, not null.
-            string key = null, Id = null;
+            string key = null, id = null;
 
             FeatureData idKeyData = null;
 
@@ -365,33 +353,21 @@ namespace OptionManager
 
             {
 
-                try
 
-                {
+                idKeyData = new FeatureData();
 
-                    idKeyData = new FeatureData();
+                key = node.GetAttribute("key", "");
 
-                    key = node.GetAttribute("key", "");
+                id = node.GetAttribute("id", "");
 
-                    Id = node.GetAttribute("id", "");
+                idKeyData.Key = key;
 
-                    idKeyData.Key = key;
-
-                    idKeyData.Id = Id;
+                idKeyData.Id = id;
 
 
 
-                    idKeyDataCollection.Add(idKeyData);
+                idKeyDataCollection.Add(idKeyData);
 
-                }
-
-                finally
-
-                {
-
-
-
-                }
 
             }
 

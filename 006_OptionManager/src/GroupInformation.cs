@@ -106,29 +106,17 @@ namespace OptionManager
 
         {
 
-            try
 
-            {
+            categoryFeatureInformation.Id = xmlNode.GetAttribute("id", "");
 
-                categoryFeatureInformation.Id = xmlNode.GetAttribute("id", "");
+            // Added before the sub groups are read, so ids appear in document pre-order: the
+            // parent feature comes before anything nested under it.
+            categoryFeatures.Add(categoryFeatureInformation.Id);
 
-                // Added before the sub groups are read, so ids appear in document pre-order: the
-                // parent feature comes before anything nested under it.
-                categoryFeatures.Add(categoryFeatureInformation.Id);
+            // Feature and group parsing call each other, so nesting depth follows the XML and
+            // very deep nesting grows the call stack.
+            categoryFeatureInformation.Groups = GroupInformation.GetCategoryGroups(xmlNode.Select("groups/group"), categoryFeatures);
 
-                // Feature and group parsing call each other, so nesting depth follows the XML and
-                // very deep nesting grows the call stack.
-                categoryFeatureInformation.Groups = GroupInformation.GetCategoryGroups(xmlNode.Select("groups/group"), categoryFeatures);
-
-            }
-
-
-
-            finally
-
-            {
-
-            }
 
         }
 

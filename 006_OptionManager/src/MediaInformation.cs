@@ -153,9 +153,9 @@ namespace OptionManager
               // The check uses ContextSeperator but the split uses ContextSplitter, so each piece
               // must name one known platform.
               string[] pkgTypes = pkgContext.Split(new char[] { MediaInformationConstants.ContextSplitter });
-              foreach (string singlepkg in pkgTypes)
+              foreach (string pkgType in pkgTypes)
               {
-                ExtractPackageContext(context, singlepkg);
+                ExtractPackageContext(context, pkgType);
               }
             }
             else
@@ -179,7 +179,6 @@ namespace OptionManager
     /// </summary>
     private static void ExtractPackageContext(MediaInformationContext mediaContext, string context)
     {
-      int lowerBound = MediaInformationConstants.Zero;
       // The single-pass loop lets a matched name break out; falling through reaches the throw.
       do
       {
@@ -188,19 +187,19 @@ namespace OptionManager
         if ((contextLower.ToLower(CultureInfo.InvariantCulture) == MediaInformationConstants.Runtime))
         {
           mediaContext.PlatformTypes.Add(Platform.Runtime);
-          addPackage = (byte)MediaInformationConstants.NumberOne != 0;
+          addPackage = true;
         }
         else
         {
           if (contextLower.ToLower(CultureInfo.InvariantCulture) == MediaInformationConstants.Onsite)
           {
             mediaContext.PlatformTypes.Add(Platform.Onsite);
-            addPackage = (byte)MediaInformationConstants.NumberOne != 0;
+            addPackage = true;
           }
           else if (contextLower.ToLower(CultureInfo.InvariantCulture) == MediaInformationConstants.Onsitepreview)
           {
             mediaContext.PlatformTypes.Add(Platform.OnsitePreview);
-            addPackage = (byte)MediaInformationConstants.NumberOne != 0;
+            addPackage = true;
           }
         }
 

@@ -345,27 +345,27 @@ namespace OptionManager
                 {
                     // A new dependency object is made for each node, so platform lists are never
                     // shared between dependencies.
-                    foreach (XPathNavigator temp in nodeData)
+                    foreach (XPathNavigator dependencyNode in nodeData)
                     {
                         productDepInfo = new ProductDependencyInformation();
 
                         // GetAttribute returns an empty string for a missing attribute. So an
                         // absent id, name or version limit reads as "", never null.
-                        productDepInfo.Id = temp.GetAttribute("id", "");
+                        productDepInfo.Id = dependencyNode.GetAttribute("id", "");
 
-                        productDepInfo.Name = temp.GetAttribute("prdnam", "");
+                        productDepInfo.Name = dependencyNode.GetAttribute("prdnam", "");
 
                         // The version limits are kept as raw strings. Nothing here parses them or
                         // checks that min is not above max.
-                        productDepInfo.MaxVersion = temp.GetAttribute("maxver", "");
+                        productDepInfo.MaxVersion = dependencyNode.GetAttribute("maxver", "");
 
-                        productDepInfo.MinVersion = temp.GetAttribute("minver", "");
+                        productDepInfo.MinVersion = dependencyNode.GetAttribute("minver", "");
 
-                        productDepInfo.Publisher = temp.GetAttribute("pubnam", "");
+                        productDepInfo.Publisher = dependencyNode.GetAttribute("pubnam", "");
 
-                        productDepInfo.ProductType = temp.GetAttribute("prdtyp", "");
+                        productDepInfo.ProductType = dependencyNode.GetAttribute("prdtyp", "");
 
-                        platformType = temp.GetAttribute("plts", "");
+                        platformType = dependencyNode.GetAttribute("plts", "");
 
                         // An empty or missing plts attribute gives exactly one Platform.notset
                         // entry. So PlatformTypes is never empty after parsing.
@@ -406,13 +406,13 @@ namespace OptionManager
 
                 if (nav != null && (nodeData = nav.Select(ProductDescXPath)) != null)
                 {
-                    foreach (XPathNavigator temp in nodeData)
+                    foreach (XPathNavigator descriptionNode in nodeData)
                     {
                         // Every matching description node is visited, but each one overwrites the
                         // previous value. The last match in document order wins. If nothing
                         // matches, ProductDescription stays null. InnerXml keeps any child markup
                         // as text.
-                        productInformation.m_ProductAbstract = temp.InnerXml;
+                        productInformation.m_ProductAbstract = descriptionNode.InnerXml;
                     }
                 }
             }
@@ -473,23 +473,23 @@ namespace OptionManager
                 // no matches, the dependency list stays empty.
                 if (nav != null && (nodeData = nav.Select(ProductDepXPath)) != null)
                 {
-                    foreach (XPathNavigator temp in nodeData)
+                    foreach (XPathNavigator dependencyNode in nodeData)
                     {
                         productDepInfo = new ProductDependencyInformation();
 
-                        productDepInfo.Id = temp.GetAttribute("id", "");
+                        productDepInfo.Id = dependencyNode.GetAttribute("id", "");
 
-                        productDepInfo.Name = temp.GetAttribute("prdnam", "");
+                        productDepInfo.Name = dependencyNode.GetAttribute("prdnam", "");
 
-                        productDepInfo.MaxVersion = temp.GetAttribute("maxver", "");
+                        productDepInfo.MaxVersion = dependencyNode.GetAttribute("maxver", "");
 
-                        productDepInfo.MinVersion = temp.GetAttribute("minver", "");
+                        productDepInfo.MinVersion = dependencyNode.GetAttribute("minver", "");
 
-                        productDepInfo.Publisher = temp.GetAttribute("pubnam", "");
+                        productDepInfo.Publisher = dependencyNode.GetAttribute("pubnam", "");
 
-                        productDepInfo.ProductType = temp.GetAttribute("prdtyp", "");
+                        productDepInfo.ProductType = dependencyNode.GetAttribute("prdtyp", "");
 
-                        platformType = temp.GetAttribute("plts", "");
+                        platformType = dependencyNode.GetAttribute("plts", "");
 
                         // An empty plts value still records one Platform.notset entry, so a
                         // dependency always lists at least one platform.
@@ -523,11 +523,11 @@ namespace OptionManager
                 productInformation.m_Id = nav?.GetAttribute("id", "");
                 if (nav != null && (nodeData = nav.Select(ProductDescXPath)) != null)
                 {
-                    foreach (XPathNavigator temp in nodeData)
+                    foreach (XPathNavigator descriptionNode in nodeData)
                     {
                         // When several description nodes match, the last one wins. The value is
                         // the raw inner XML, not plain text.
-                        productInformation.m_ProductAbstract = temp.InnerXml;
+                        productInformation.m_ProductAbstract = descriptionNode.InnerXml;
                     }
                 }
             }
@@ -577,11 +577,11 @@ namespace OptionManager
                 // overloads. Neither step depends on the other.
                 if ((nodeData = node.Select(ProductDescXPath)) != null)
                 {
-                    foreach (XPathNavigator temp in nodeData)
+                    foreach (XPathNavigator descriptionNode in nodeData)
                     {
                         // When several description nodes match, the last one wins. With no match
                         // the description stays null.
-                        productInformation.m_ProductAbstract = temp.InnerXml;
+                        productInformation.m_ProductAbstract = descriptionNode.InnerXml;
                     }
                 }
                 string platformType = null;
@@ -591,23 +591,23 @@ namespace OptionManager
                 if ((nodeData = node.Select(ProductDepXPath)) != null)
                 {
                     ProductDependencyInformation productDepInfo = null;
-                    foreach (XPathNavigator temp in nodeData)
+                    foreach (XPathNavigator dependencyNode in nodeData)
                     {
                         productDepInfo = new ProductDependencyInformation();
 
-                        productDepInfo.Id = temp.GetAttribute("id", "");
+                        productDepInfo.Id = dependencyNode.GetAttribute("id", "");
 
-                        productDepInfo.Name = temp.GetAttribute("prdnam", "");
+                        productDepInfo.Name = dependencyNode.GetAttribute("prdnam", "");
 
-                        productDepInfo.MaxVersion = temp.GetAttribute("maxver", "");
+                        productDepInfo.MaxVersion = dependencyNode.GetAttribute("maxver", "");
 
-                        productDepInfo.MinVersion = temp.GetAttribute("minver", "");
+                        productDepInfo.MinVersion = dependencyNode.GetAttribute("minver", "");
 
-                        productDepInfo.Publisher = temp.GetAttribute("pubnam", "");
+                        productDepInfo.Publisher = dependencyNode.GetAttribute("pubnam", "");
 
-                        productDepInfo.ProductType = temp.GetAttribute("prdtyp", "");
+                        productDepInfo.ProductType = dependencyNode.GetAttribute("prdtyp", "");
 
-                        platformType = temp.GetAttribute("plts", "");
+                        platformType = dependencyNode.GetAttribute("plts", "");
 
                         // A missing plts attribute gives one Platform.notset entry, never an empty
                         // list.
@@ -658,11 +658,11 @@ namespace OptionManager
             // file that fails to parse throws and discards the types read so far. An empty input
             // gives an empty list.
             List<string> productTypes = new List<string>();
-            foreach (string temp in productManifestFiles)
+            foreach (string productManifestFile in productManifestFiles)
             {
                 // Each file is fully parsed, including its dependencies, just to read the product
                 // type.
-                productTypes.Add(GetProductInformation(temp).ProductType);
+                productTypes.Add(GetProductInformation(productManifestFile).ProductType);
             }
             return productTypes;
         }

@@ -145,12 +145,12 @@ namespace OptionManager
 
                 return productManifestReader;
             }
-            catch (Exception rethrow)
+            catch (Exception ex)
             {
                 // Every failure, including a missing file or malformed XML, is reported as an
                 // OptionManagerException that carries only the inner message. The original
                 // exception type and stack trace are not kept.
-                throw new OptionManagerException(rethrow.Message);
+                throw new OptionManagerException(ex.Message);
             }
         }
 
@@ -196,10 +196,10 @@ namespace OptionManager
 
                 return productManifestReader;
             }
-            catch (Exception rethrow)
+            catch (Exception ex)
             {
                 // As in the path overload, only the inner message survives the wrap.
-                throw new OptionManagerException(rethrow.Message);
+                throw new OptionManagerException(ex.Message);
             }
         }
 
@@ -218,13 +218,12 @@ namespace OptionManager
             // the collection decides which file is returned when several qualify.
             foreach (string productManifestFile in productManifestFiles)
             {
-                ProductInformation productManifestReader = null;
                 // Each file is parsed again here on every call. A file that cannot be read throws
                 // straight out of this method, because there is no wrap in this loop.
-                productManifestReader = ProductInformation.GetProductInformation(productManifestFile);
+                ProductInformation productInformation = ProductInformation.GetProductInformation(productManifestFile);
 
                 // Get the product information from the product manifest file in container object.
-                if (productManifestReader.ProductType.ToLower(CultureInfo.InvariantCulture) == Utility.ConstructStringFromByteArrays(0x10, 0x77, 0x16, 0x25, 0x36, 0x46, 0x42, 0x47, 0x33, 0x35, 0x1C, 0x2F))
+                if (productInformation.ProductType.ToLower(CultureInfo.InvariantCulture) == Utility.ConstructStringFromByteArrays(0x10, 0x77, 0x16, 0x25, 0x36, 0x46, 0x42, 0x47, 0x33, 0x35, 0x1C, 0x2F))
                 {
                     return productManifestFile;
                 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.XPath;
-using OptionManager;
 
 namespace OptionManager
 {
@@ -324,7 +323,6 @@ namespace OptionManager
         {
             try
             {
-                RulesInformation rulesInfo = new RulesInformation();
                 IXPathNavigable productManifestNav = Utility.ReadXmlFile(productManifest);
 
                 return RulesInformation.GetConstraintsInformation(productManifestNav);
@@ -367,8 +365,7 @@ namespace OptionManager
             {
                 if (dependency.FeatureId.ToLower(System.Globalization.CultureInfo.InvariantCulture) == featureId.ToLower(System.Globalization.CultureInfo.InvariantCulture))
                 {
-                    Dependency temp = dependency;
-                    return temp;
+                    return dependency;
                 }
             }
 
@@ -447,23 +444,23 @@ namespace OptionManager
                         // through an ANY conflict per match.
                         if (con.FeatureId.Contains("*"))
                         {
-                            List<string> ss = new List<string>();
+                            List<string> conflictFeatures = new List<string>();
 
-                            foreach (string fs in con.ConflictFeatures)
+                            foreach (string conflictFeature in con.ConflictFeatures)
                             {
-                                ss.Add(fs);
+                                conflictFeatures.Add(conflictFeature);
                             }
 
                             string[] temp = con.FeatureId.Split(new char[] { '*' });
 
-                            foreach (string fs in featureNames)
+                            foreach (string featureName in featureNames)
                             {
-                                if (fs.Contains(temp[0]))
+                                if (featureName.Contains(temp[0]))
                                 {
                                     Conflict conflict = new Conflict();
                                     conflict.FeatureId = Constants.ANY;
-                                    conflict.ConflictFeatures = ss;
-                                    conflict.ConflictFeatures.Add(fs);
+                                    conflict.ConflictFeatures = conflictFeatures;
+                                    conflict.ConflictFeatures.Add(featureName);
                                     conflicts.Add(conflict);
                                 }
                             }
