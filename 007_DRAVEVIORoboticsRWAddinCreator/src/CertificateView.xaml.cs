@@ -86,7 +86,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             vm.SaveLicenseStoreSelection();
         }
 
-        private void CerificateView_Loaded(object sender, RoutedEventArgs e)
+        private void CertificateView_Loaded(object sender, RoutedEventArgs e)
         {
             var vm = this.DataContext as CertificateViewModel;
 

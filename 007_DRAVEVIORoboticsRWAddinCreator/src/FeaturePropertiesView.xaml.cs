@@ -174,11 +174,11 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             {
                 isLicenseRequired.IsEnabled = true;
             }
-            Regex newregex = new Regex("^[a-z][a-z0-9_\\-.]*$");
+            Regex optionIdRegex = new Regex("^[a-z][a-z0-9_\\-.]*$");
             // The warning appears only while assertoptionId is still true. After the first failure
             // it is cleared, so losing focus again does not repeat the popup until the box is
             // re-entered.
-            if (!newregex.IsMatch(optionIdentity.Text.ToString()) && assertoptionId)
+            if (!optionIdRegex.IsMatch(optionIdentity.Text) && assertoptionId)
             {
                 // Any invalid identity marks the manifest as needing validation again.
                 ViewService.Instance().DoneValidation = false;

@@ -364,7 +364,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                     // Once the message has been shown, the flag is false, so a later mismatch
                     // skips the box. It also falls into the else branch, which turns the
                     // background white again.
-                    if (!(regx.IsMatch(DependentProductMinVersion.Text.ToString()) || shortRegexFormat.IsMatch(DependentProductMinVersion.Text.ToString()))
+                    if (!(regx.IsMatch(DependentProductMinVersion.Text) || shortRegexFormat.IsMatch(DependentProductMinVersion.Text))
                         && assertDepProductMinVersion)
                     {
                         MessageBox.Show("The product min version shall follow the format major.minor.build.revision (X.XX.XXXX.XX). Fill numeric value in the place of X. Revision part is optional. Min version is mandatory for dependency product information.", "Product Min Version Format", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -422,7 +422,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                     Regex regx = new Regex(@"^(0|[1-9]\d*)\.\d\d\.\d\d\d\d\.\d\d$");
                     Regex shortRegexFormat = new Regex(@"^(0|[1-9]\d*)\.\d\d\.\d\d\d\d$");
 
-                    if (!(regx.IsMatch(DependentProductMaxVersion.Text.ToString()) || shortRegexFormat.IsMatch(DependentProductMaxVersion.Text.ToString()))
+                    if (!(regx.IsMatch(DependentProductMaxVersion.Text) || shortRegexFormat.IsMatch(DependentProductMaxVersion.Text))
                         && assertDepProductMaxVersion)
                     {
                         MessageBox.Show("The product max version shall follow the format major.minor.build.revision (X.XX.XXXX.XX) Or empty. Revision part is optional", "Product Max Version Format", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -454,7 +454,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             if (!string.IsNullOrEmpty(DependentProductName.Text))
             {
                 Regex regx = new Regex("^[a-zA-Z][a-zA-Z0-9_-]*$");
-                if (!regx.IsMatch(DependentProductName.Text.ToString()) && assertDepProductName)
+                if (!regx.IsMatch(DependentProductName.Text) && assertDepProductName)
                 {
                     MessageBox.Show("The product name shall start with a letter, and can have only alpha numeric characters without any space", "Dependent Product Name", MessageBoxButton.OK, MessageBoxImage.Error);
 
@@ -519,7 +519,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 // letters, digits, '_', '-', '.', and also '^', because '^' is literal inside a
                 // character class.
                 Regex regx = new Regex("^[a-z][a-z0-9^_\\-^.]*$");
-                if (!regx.IsMatch(DependentProductId.Text.ToString()) && assertDepProductId)
+                if (!regx.IsMatch(DependentProductId.Text) && assertDepProductId)
                 {
                     MessageBox.Show("The product identity shall have character in list [a-z0-9_-.]", "Incorrect Identity", MessageBoxButton.OK, MessageBoxImage.Error);
 
@@ -562,7 +562,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             if (!string.IsNullOrEmpty(DependentProductName.Text))
             {
                 Regex regx = new Regex("^[a-zA-Z][a-zA-Z0-9_-]*$");
-                if (!regx.IsMatch(DependentProductName.Text.ToString()))
+                if (!regx.IsMatch(DependentProductName.Text))
                 {
                     OK_Button.IsEnabled = false;
                     return false;
@@ -593,7 +593,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 }
 
                 Regex regx = new Regex("^[a-z][a-z0-9^_\\-^.]*$");
-                if (!regx.IsMatch(DependentProductId.Text.ToString()))
+                if (!regx.IsMatch(DependentProductId.Text))
                 {
                     OK_Button.IsEnabled = false;
                     return false;
@@ -620,7 +620,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                         Regex regx = new Regex(@"^(0|[1-9]\d*)\.\d\d\.\d\d\d\d\.\d\d$");
                         Regex shortRegexFormat = new Regex(@"^(0|[1-9]\d*)\.\d\d\.\d\d\d\d$");
 
-                        if (!(regx.IsMatch(DependentProductMinVersion.Text.ToString()) || shortRegexFormat.IsMatch(DependentProductMinVersion.Text.ToString())))
+                        if (!(regx.IsMatch(DependentProductMinVersion.Text) || shortRegexFormat.IsMatch(DependentProductMinVersion.Text)))
                         {
                             OK_Button.IsEnabled = false;
                             return false;
@@ -652,7 +652,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                         Regex regx = new Regex(@"^(0|[1-9]\d*)\.\d\d\.\d\d\d\d\.\d\d$");
                         Regex shortRegexFormat = new Regex(@"^(0|[1-9]\d*)\.\d\d\.\d\d\d\d$");
 
-                        if (!(regx.IsMatch(DependentProductMaxVersion.Text.ToString()) || shortRegexFormat.IsMatch(DependentProductMaxVersion.Text.ToString())))
+                        if (!(regx.IsMatch(DependentProductMaxVersion.Text) || shortRegexFormat.IsMatch(DependentProductMaxVersion.Text)))
                         {
                             OK_Button.IsEnabled = false;
                             return false;

@@ -102,7 +102,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         private void CompanyName_LostFocus(object sender, System.Windows.RoutedEventArgs e)
         {
             CopyRight.Text = "Copyright " + System.DateTime.Now.Year +
-                " " + CompName.Text.ToString() + ". All rights reserved.";
+                " " + CompName.Text + ". All rights reserved.";
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             // DataContext must be a ProductDetailsViewModel, or the assignments below fail on
             // null.
             ViewModels.ProductDetailsViewModel prodtEvent = (this.DataContext as ViewModels.ProductDetailsViewModel);
-            if (!productIdRegex.IsMatch(ProdIdentity.Text.ToString()) && assertproductId)
+            if (!productIdRegex.IsMatch(ProdIdentity.Text) && assertproductId)
             {
                 productIdValid = false;
                 prodtEvent.ProductDetailsValid = false;
@@ -395,7 +395,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             // same way the rewritten identities are.
             if (ProdIdentity.Text != refusedProductId)
             {
-                productId = ProdIdentity.Text.ToString().Trim().Replace("..", ".");
+                productId = ProdIdentity.Text.Trim().Replace("..", ".");
             }
             updateOtherViewDataOnce = true;
         }
@@ -427,7 +427,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
 
             ViewModels.ProductDetailsViewModel prodtVer = (this.DataContext as ViewModels.ProductDetailsViewModel);
             // Empty text fails here, unlike VersionValidationRule.
-            if (!standardVersioningRegex.IsMatch(ProdVer.Text.ToString()))
+            if (!standardVersioningRegex.IsMatch(ProdVer.Text))
             {
                 productVersionValid = false;
                 prodtVer.ProductDetailsValid = false;
@@ -504,7 +504,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             if (!ViewService.Instance().IsRobotWare7Addin)
             {
                 (this.DataContext as ViewModels.ProductDetailsViewModel).ProductVersion =
-                    ProdVer.Text.ToString();
+                    ProdVer.Text;
             }
         }
 
@@ -515,7 +515,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
             int caretIndex = System.Text.RegularExpressions.Regex.Replace(ProdName.Text.Substring(0, ProdName.CaretIndex), @"\s", string.Empty).Length;
             ProdName.Text = System.Text.RegularExpressions.Regex.Replace(ProdName.Text, @"\s", string.Empty);
             (this.DataContext as ViewModels.ProductDetailsViewModel).ProductName =
-                ProdName.Text.ToString();
+                ProdName.Text;
             // Setting Text moves the caret to the start, so it is put back where the typing was.
             ProdName.CaretIndex = caretIndex;
         }
@@ -523,7 +523,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
         private void VersionName_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             (this.DataContext as ViewModels.ProductDetailsViewModel).ProductDetails.VersionName =
-                VersionName.Text.ToString();
+                VersionName.Text;
         }
 
         private void SelectAllText(object sender, System.Windows.Input.KeyEventArgs e)

@@ -673,21 +673,14 @@ namespace DRAVEVIO.Robotics.RWAddinCreator
                 if (string.IsNullOrEmpty(timestampServerURL) == false)
                     timestampServer = new Uri(timestampServerURL);
             }
-            try
+            if (rpkFileList != null)
             {
-                if (rpkFileList != null)
-                {
-                    if (useSigning == true)
-                        ProductManifest.Save(ManifestFileName, rpkFileList, certificatesToCounterSign, timestampServer);
-                    else
-                        ProductManifest.Save(ManifestFileName, rpkFileList);
-                }
+                if (useSigning == true)
+                    ProductManifest.Save(ManifestFileName, rpkFileList, certificatesToCounterSign, timestampServer);
+                else
+                    ProductManifest.Save(ManifestFileName, rpkFileList);
+            }
 
-            }
-            catch
-            {
-                throw;
-            }
 
             // A virtual license file is made only when signing is on and a licensing certificate
             // is given. Its folder is the same one the package was written to.

@@ -739,16 +739,9 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     await Task.Run(() =>
                     {
 
-                        try
-                        {
-                            // Any delete failure is rethrown out of the awaited task, so it leaves
-                            // this async method as an exception.
-                            Directory.Delete(Path.Combine(projectLocation, projectName + "_removed"), true);
-                        }
-                        catch (Exception)
-                        {
-                            throw;
-                        }
+                        // Any delete failure is rethrown out of the awaited task, so it leaves
+                        // this async method as an exception.
+                        Directory.Delete(Path.Combine(projectLocation, projectName + "_removed"), true);
 
                     });
 

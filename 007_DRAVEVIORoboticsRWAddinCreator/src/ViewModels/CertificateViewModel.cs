@@ -451,8 +451,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
         /// </summary>
         public void OnOpenPublisherCertificatePath()
         {
-            Microsoft.Win32.OpenFileDialog openFileDialog1 = new Microsoft.Win32.OpenFileDialog();
-            openFileDialog1.Filter = "Certificate files (.pfx)|*.pfx";
+            Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
+            openFileDialog.Filter = "Certificate files (.pfx)|*.pfx";
             if (!string.IsNullOrEmpty(Properties.Settings.Default.PublisherCertFilePath))
             {
                 // When the saved path has no backslash the index is -1, so Substring(0, 0) gives
@@ -460,12 +460,12 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 var lastCharacterIndex = Properties.Settings.Default.PublisherCertFilePath.LastIndexOf("\\");
                 var selectedDir = Properties.Settings.Default.PublisherCertFilePath.Substring(0, lastCharacterIndex + 1);
 
-                openFileDialog1.InitialDirectory = selectedDir;
+                openFileDialog.InitialDirectory = selectedDir;
             }
             
-            if (openFileDialog1.ShowDialog() == true)
+            if (openFileDialog.ShowDialog() == true)
             {
-                this.PublisherCertificateFile = openFileDialog1.FileName;
+                this.PublisherCertificateFile = openFileDialog.FileName;
             }
             // This saves whatever path is current, even when the dialog was cancelled, so a cancel
             // writes back the previous value.
@@ -479,21 +479,21 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
         /// </summary>
         public void OnOpenLicenseCertificatePath()
         {
-            Microsoft.Win32.OpenFileDialog openFileDialog1 = new Microsoft.Win32.OpenFileDialog();
-            openFileDialog1.Filter = "Certificate files (.pfx)|*.pfx";
+            Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
+            openFileDialog.Filter = "Certificate files (.pfx)|*.pfx";
 
             if (!string.IsNullOrEmpty(Properties.Settings.Default.LicensingCertFilePath))
             {
                 var lastCharacterIndex = Properties.Settings.Default.LicensingCertFilePath.LastIndexOf("\\");
                 var selectedDir = Properties.Settings.Default.LicensingCertFilePath.Substring(0, lastCharacterIndex + 1);
 
-                openFileDialog1.InitialDirectory = selectedDir;
+                openFileDialog.InitialDirectory = selectedDir;
 
             }
 
-            if (openFileDialog1.ShowDialog() == true)
+            if (openFileDialog.ShowDialog() == true)
             {
-                this.LicensingCertificateFile = openFileDialog1.FileName;
+                this.LicensingCertificateFile = openFileDialog.FileName;
             }
             Properties.Settings.Default.LicensingCertFilePath = this.LicensingCertificateFile;
             Properties.Settings.Default.Save();

@@ -104,9 +104,9 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             if (manifestRules != null)
             {
                 DisplayConflictGroups.Clear();
-                foreach (ProductManifestConflict pmdep in manifestRules.Conflicts)
+                foreach (ProductManifestConflict manifestConflict in manifestRules.Conflicts)
                 {
-                    Conflict.Add(pmdep);
+                    Conflict.Add(manifestConflict);
                 }
             }
 
@@ -204,19 +204,19 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             // keep their indexes aligned. An identity that no longer resolves adds null, which
             // concatenates as empty text, so that entry shows only as "; ".
             DisplayConflictGroups.Clear();
-            string temp = string.Empty;
+            string groupText = string.Empty;
             foreach (ProductManifestConflict conf in Conflict)
             {
-                temp = "";
+                groupText = "";
                 if (conf.FeaturesReferencies.Count > 0)
                 {
                     foreach (ProductManifestFeatureReference ftrRef in conf.FeaturesReferencies)
                     {
                         // Format is "Name1; Name2; ", with a trailing separator after each name.
-                        temp = temp + GetDisplayName(ftrRef.Identity) + "; ";
+                        groupText = groupText + GetDisplayName(ftrRef.Identity) + "; ";
                     }
                 }
-                DisplayConflictGroups.Add(temp);
+                DisplayConflictGroups.Add(groupText);
                 RaisePropertyChanged("DisplayConflictGroups");
             }
         }
@@ -438,15 +438,15 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 // Pushing onto a stack and then inserting each item at index 0 keeps the original
                 // order. For A, B, C the stack enumerates C, B, A, and the inserts produce C, then
                 // B C, then A B C. These entries end up ahead of anything already in the list.
-                Stack<FeaturePropertyViewModel> temp = new Stack<FeaturePropertyViewModel>();
+                Stack<FeaturePropertyViewModel> featureStack = new Stack<FeaturePropertyViewModel>();
                 foreach (FeaturePropertyViewModel ftr in ProductManifestViewModel.FeaturesViewModel.Features)
                 {
                     FeaturePropertyViewModel ftrvm = new FeaturePropertyViewModel();
                     ftrvm.Identity = ftr.Identity;
                     ftrvm.DisplayName = ftr.DisplayName;
-                    temp.Push(ftrvm);
+                    featureStack.Push(ftrvm);
                 }
-                foreach (var item in temp)
+                foreach (var item in featureStack)
                 {
                     ConflictFeatures.Insert(0, item);
                 }
@@ -622,16 +622,16 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
 
                 // Need to check if the conflict is same or it includes exisitng conditions
                 List<string> selectedOptions = new List<string>();
-                List<string> list2 = PMFeatureReferencesList.Select(x => x.Identity).ToList();
+                List<string> newConflictIds = PMFeatureReferencesList.Select(x => x.Identity).ToList();
                 foreach (ProductManifestDependency cmp in productManifestViewModel.DependencyRulesViewModel.Dependencies)
                 {
-                    List<string> list1 = cmp.AllFeaturesReferencies.Select(x => x.Identity).ToList();
+                    List<string> dependencyIds = cmp.AllFeaturesReferencies.Select(x => x.Identity).ToList();
                     // The dependency's own Id counts as a member. A dependency X that references Y
                     // and Z therefore blocks a conflict group {X, Y, Z}.
-                    list1.Add(cmp.Id);
+                    dependencyIds.Add(cmp.Id);
                     // An empty symmetric difference means the two sets are equal. Order and
                     // repeated entries are ignored, because Except works on distinct values.
-                    if (!list1.Except(list2).Union(list2.Except(list1)).Any())
+                    if (!dependencyIds.Except(newConflictIds).Union(newConflictIds.Except(dependencyIds)).Any())
                     {
                         string errorMsg = "Same group exists in dependency";
                         ViewService.Instance().ErrorMessageDialog(errorMsg);
@@ -643,7 +643,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     selectedOptions = conf.FeaturesReferencies.Select(x => x.Identity).ToList();
                     // Uses the same set-equality test as above, so {A, B} matches an existing {B,
                     // A}.
-                    isConflictSame = !selectedOptions.Except(list2).Union(list2.Except(selectedOptions)).Any();
+                    isConflictSame = !selectedOptions.Except(newConflictIds).Union(newConflictIds.Except(selectedOptions)).Any();
 
                     if (isConflictSame == true)
                     {

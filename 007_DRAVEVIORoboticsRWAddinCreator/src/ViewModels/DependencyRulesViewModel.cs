@@ -418,12 +418,12 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             ObservableCollection<GroupFeatureInfo> groups = new ObservableCollection<GroupFeatureInfo>();
 
 
-            foreach (var grpftr1 in grpLevelOne.Features)
+            foreach (var groupFeature in grpLevelOne.Features)
             {
                 GroupFeatureInfo grp = new GroupFeatureInfo();
                 // Features are shown by display name, and GetDisplayName returns null for an id it
                 // cannot find.
-                grp.Feature = GetDisplayName(grpftr1.Id);
+                grp.Feature = GetDisplayName(groupFeature.Id);
 
                 groups.Add(grp);
             }
@@ -1012,19 +1012,19 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 {
                     if (dependency.Id.Equals(productManifestDependency.Id))
                     {
-                        List<string> lst1 = dependency.AllFeaturesReferencies.Select(x => x.Identity).OrderBy(x => x).ToList();
-                        List<string> lst2 = productManifestDependency.AllFeaturesReferencies.Select(x => x.Identity).OrderBy(x => x).ToList();
+                        List<string> existingIds = dependency.AllFeaturesReferencies.Select(x => x.Identity).OrderBy(x => x).ToList();
+                        List<string> newIds = productManifestDependency.AllFeaturesReferencies.Select(x => x.Identity).OrderBy(x => x).ToList();
 
                         // Sorting makes the comparison ignore order, so {B, A} equals {A, B}.
                         // Duplicates still count, so {A, A} differs from {A}.
-                        bool isAllMatch = lst1.OrderBy(x => x).SequenceEqual(lst2.OrderBy(y => y));
+                        bool isAllMatch = existingIds.OrderBy(x => x).SequenceEqual(newIds.OrderBy(y => y));
 
                         bool isAnyMatch = false;
                         if (isAllMatch)
                         {
-                            lst1 = dependency.AnyFeaturesReferencies.Select(x => x.Identity).OrderBy(x => x).ToList();
-                            lst2 = productManifestDependency.AnyFeaturesReferencies.Select(x => x.Identity).OrderBy(x => x).ToList();
-                            isAnyMatch = lst1.OrderBy(x => x).SequenceEqual(lst2.OrderBy(y => y));
+                            existingIds = dependency.AnyFeaturesReferencies.Select(x => x.Identity).OrderBy(x => x).ToList();
+                            newIds = productManifestDependency.AnyFeaturesReferencies.Select(x => x.Identity).OrderBy(x => x).ToList();
+                            isAnyMatch = existingIds.OrderBy(x => x).SequenceEqual(newIds.OrderBy(y => y));
                         }
 
                         if (isAllMatch & isAnyMatch)

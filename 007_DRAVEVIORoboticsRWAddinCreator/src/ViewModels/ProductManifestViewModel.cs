@@ -95,9 +95,9 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 // minor, patch and pre-release and drops the build metadata, for example
                 // "MyAddin_1.2.3". Parse will throw if VersionFormatted is not a valid semantic
                 // version.
-                SemanticVersion sementicVer = SemanticVersion.Parse(projectModel.ProductManifest.Product.VersionFormatted);
-                SemanticVersion shortdSemVer = new SemanticVersion(sementicVer.Major, sementicVer.Minor, sementicVer.Patch, sementicVer.PreRelease, string.Empty);
-                this.ProjectModel.ProductManifest.Product.InstallPath= productDetailsViewModel.ProductName + "_" + shortdSemVer;
+                SemanticVersion semanticVersion = SemanticVersion.Parse(projectModel.ProductManifest.Product.VersionFormatted);
+                SemanticVersion versionWithoutBuild = new SemanticVersion(semanticVersion.Major, semanticVersion.Minor, semanticVersion.Patch, semanticVersion.PreRelease, string.Empty);
+                this.ProjectModel.ProductManifest.Product.InstallPath= productDetailsViewModel.ProductName + "_" + versionWithoutBuild;
             }
             else
             {
@@ -386,14 +386,14 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     if (id == null)
                     {
                         // get value from feature viewmodel, this should give us actual id
-                        string id1 = GetFeatureId(dispName);
-                        if (id1 == null)
+                        string featureId = GetFeatureId(dispName);
+                        if (featureId == null)
                         {
                             errMsg = "The catgory structure is not configured properly. Option displayname for \""
                                 + dispName + "\" is incorrect there. To correct, remove the incorrect display name and add the correct one.";
                             return false;
                         }
-                        ftrGrp.Identity = id1; 
+                        ftrGrp.Identity = featureId; 
                     }
                     else
                         ftrGrp.Identity = id;

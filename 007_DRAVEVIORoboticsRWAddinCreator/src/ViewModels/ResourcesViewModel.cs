@@ -1147,7 +1147,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
 
             foreach (ResourceFile fileEntry in
                 folder.Files.Where(f => !string.IsNullOrEmpty(f.Name)).
-                Select(@file => new ResourceFile(Path.Combine(path, @file.Name), @file.Source)))
+                Select(file => new ResourceFile(Path.Combine(path, file.Name), file.Source)))
             {
                 yield return fileEntry;
             }
