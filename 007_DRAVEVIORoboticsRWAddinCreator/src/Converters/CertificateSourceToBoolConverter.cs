@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
-using av = DRAVEVIO.Robotics.RWAddinCreator.ViewModels;
+using DRAVEVIO.Robotics.RWAddinCreator.ViewModels;
 
 namespace DRAVEVIO.Robotics.RWAddinCreator.Converters
 {
@@ -19,21 +19,21 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.Converters
         {
             // Stays false for None, for any other enum value, and for a value that is not a
             // CertificateSource.
-            bool rboolean = false;
+            bool isSelected = false;
 
-            if (value is av.CertificateViewModel.CertificateSource)
+            if (value is CertificateViewModel.CertificateSource)
             {
-                switch ((av.CertificateViewModel.CertificateSource)value)
+                switch ((CertificateViewModel.CertificateSource)value)
                 {
-                    case av.CertificateViewModel.CertificateSource.File:
+                    case CertificateViewModel.CertificateSource.File:
                         // The parameter must not be null, since ToString is called on it. "file"
                         // and "FILE" also match.
-                        rboolean = String.Compare(parameter.ToString(), "File", true, culture) == 0;
+                        isSelected = String.Compare(parameter.ToString(), "File", true, culture) == 0;
                         break;
-                    case av.CertificateViewModel.CertificateSource.Store:
-                        rboolean = String.Compare(parameter.ToString(), "Store", true, culture) == 0;
+                    case CertificateViewModel.CertificateSource.Store:
+                        isSelected = String.Compare(parameter.ToString(), "Store", true, culture) == 0;
                         break;
-                    case av.CertificateViewModel.CertificateSource.None:
+                    case CertificateViewModel.CertificateSource.None:
                         break;
                     default:
 
@@ -42,7 +42,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.Converters
 
             }
 
-            return rboolean;
+            return isSelected;
         }
         /// <summary>
         /// Convert the boolean value to the Certificate source.
@@ -55,26 +55,26 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.Converters
                 {
                     if (String.Compare(parameter.ToString(), "File", true, culture) == 0)
                     {
-                        return av.CertificateViewModel.CertificateSource.File;
+                        return CertificateViewModel.CertificateSource.File;
                     }
                     else if (String.Compare(parameter.ToString(), "Store", true, culture) == 0)
                     {
-                        return av.CertificateViewModel.CertificateSource.Store;
+                        return CertificateViewModel.CertificateSource.Store;
                     }
                     else
                     {
-                        return av.CertificateViewModel.CertificateSource.None;
+                        return CertificateViewModel.CertificateSource.None;
                     }
                 }
                 else
                 {
                     // An unchecked button yields None, the same result as a parameter that names
                     // neither source.
-                    return av.CertificateViewModel.CertificateSource.None;
+                    return CertificateViewModel.CertificateSource.None;
                 }
             }
 
-            return av.CertificateViewModel.CertificateSource.None;
+            return CertificateViewModel.CertificateSource.None;
         }
 
     }

@@ -33,21 +33,21 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
         {
             get
             {
-                var pmfwsg = new ProductManifestFeatureReferenceWithSubGroup();
-                pmfwsg.Identity = Identity;
-                pmfwsg.Groups.Clear();
-                foreach (ManifestViewModelBase ele in Children)
+                var reference = new ProductManifestFeatureReferenceWithSubGroup();
+                reference.Identity = Identity;
+                reference.Groups.Clear();
+                foreach (ManifestViewModelBase child in Children)
                 {
-                    if (ele is GroupViewModel)
+                    if (child is GroupViewModel)
                     {
-                        pmfwsg.Groups.Add(((GroupViewModel)ele).Group);
+                        reference.Groups.Add(((GroupViewModel)child).Group);
                     }
-                    if (ele is FeatureReferenceViewModel)
+                    if (child is FeatureReferenceViewModel)
                     {
-                        pmfwsg.Features.Add(((FeatureReferenceViewModel)ele).ReferenceWithSubGroup);
+                        reference.Features.Add(((FeatureReferenceViewModel)child).ReferenceWithSubGroup);
                     }
                 }
-                return pmfwsg;
+                return reference;
             }
         }
 

@@ -104,7 +104,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             if (matchingResourceEnumerator == null || !matchingResourceEnumerator.MoveNext())
             {
                 // A fresh enumerator is moved onto its first match, so this call selects it.
-                VerifyMatchingPeopleEnumerator();
+                VerifyMatchingResourceEnumerator();
                 matchingResourceEnumerator.MoveNext();
             }
 
@@ -122,7 +122,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             {
                 // Only the direct parent is expanded, so a match nested deeper may stay hidden
                 // inside collapsed ancestors.
-                if ((matchingResource).HasParent())
+                if (matchingResource.HasParent())
                 {
                     ((FolderViewModel)matchingResource).GetParentFolder().IsExpanded = true;
                 }
@@ -131,7 +131,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             }
             else if (matchingResource is FileViewModel)
             {
-                if ((matchingResource).HasParent())
+                if (matchingResource.HasParent())
                 {
                     ((FileViewModel)matchingResource).GetParentFolder().IsExpanded = true;
                     ((FileViewModel)matchingResource).GetParentFolder().IsSelected = true;
@@ -141,12 +141,12 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             }
         }
 
-        void VerifyMatchingPeopleEnumerator()
+        void VerifyMatchingResourceEnumerator()
         {
             // The matches are taken at once, so adding, deleting or renaming files between
             // searches does not change the collection being walked.
-            var newMatchingPeopleEnumerable = FindMatches(SearchText, RootFolder).ToList();
-            matchingResourceEnumerator = newMatchingPeopleEnumerable.GetEnumerator();
+            var newMatchingResources = FindMatches(SearchText, RootFolder).ToList();
+            matchingResourceEnumerator = newMatchingResources.GetEnumerator();
         }
 
         /// <summary>
@@ -164,19 +164,19 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
             {
                 var folder = resource as FolderViewModel;
 
-                foreach (var person in folder.Directories)
+                foreach (var subfolder in folder.Directories)
                 {
-                    foreach (var matchingPerson in FindMatches(searchText, person))
+                    foreach (var matchingResource in FindMatches(searchText, subfolder))
                     {
-                        yield return matchingPerson;
+                        yield return matchingResource;
                     }
                 }
 
-                foreach (var person in folder.Files)
+                foreach (var file in folder.Files)
                 {
-                    foreach (var matchingPerson in FindMatches(searchText, person))
+                    foreach (var matchingResource in FindMatches(searchText, file))
                     {
-                        yield return matchingPerson;
+                        yield return matchingResource;
                     }
                 }
             }
