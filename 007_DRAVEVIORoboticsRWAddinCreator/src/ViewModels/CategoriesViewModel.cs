@@ -97,7 +97,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
         {
             if (mfestVMBase is FeatureReferenceViewModel)
             {
-                ManifestViewModelBase mBase = (mfestVMBase as ManifestViewModelBase);
+                ManifestViewModelBase mBase = mfestVMBase;
                 DeleteManifestStructureOptions(mBase, FeatDict);
             }
 
@@ -129,8 +129,8 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 }
                 if (item is FeatureReferenceViewModel frvm)
                 {
-                    len = (frvm).Children.Count;
-                    FeatureReferenceViewModel newVM = (frvm as FeatureReferenceViewModel);
+                    len = frvm.Children.Count;
+                    FeatureReferenceViewModel newVM = frvm;
                     var mBase = newVM as ManifestViewModelBase;
                     DeleteManifestStructureOptions(mBase, FeatDict);
                     // A removed reference shifts its later siblings down one place.
@@ -279,7 +279,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 // A reference is resolved against manifest.Features by its generated identity.
                 // References with no match are skipped together with their nested groups and
                 // features.
-                ProductManifestFeature f = FindFeatureById(this.ProductManifestViewModel.GenerateIdentity((r as ProductManifestFeatureReference).Identity), manifest.Features);
+                ProductManifestFeature f = FindFeatureById(this.ProductManifestViewModel.GenerateIdentity(r.Identity), manifest.Features);
                 if (f != null)
                 {
                     FeatureReferenceViewModel newFeature = new FeatureReferenceViewModel(f.DisplayName, f.Identity, parent);
@@ -526,7 +526,7 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                     int index = -1;
                     foreach (FeaturePropertyViewModel tempfeaturecolection in SelectedFeatureItems)
                     {
-                        FeatureReferenceViewModel newFeature = new FeatureReferenceViewModel((tempfeaturecolection as FeaturePropertyViewModel).DisplayName, (tempfeaturecolection as FeaturePropertyViewModel).Identity, n);
+                        FeatureReferenceViewModel newFeature = new FeatureReferenceViewModel(tempfeaturecolection.DisplayName, tempfeaturecolection.Identity, n);
 
                         // Duplicates are detected by display name, not identity. A skipped item is
                         // still written to mapDisplayName, and the node created for it is still
@@ -744,18 +744,18 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 }
                 // Selection is moved before or after Delete depending on the position, so
                 // something stays selected. A node with no parent is never deleted.
-                if ((SelectedItem as ManifestViewModelBase).Parent != null)
+                if (SelectedItem.Parent != null)
                 {
-                    int index = ((SelectedItem as ManifestViewModelBase).Parent.Children.IndexOf(selectedItem));
+                    int index = SelectedItem.Parent.Children.IndexOf(selectedItem);
                     ManifestViewModelBase n = SelectedItem;
                     // Only child: select the parent unless it is the root, in which case the
                     // selection is cleared.
                     if ((index - 1) < 0 && n.Parent.Children.Count == 1)
                     {
                        
-                        if ((SelectedItem as ManifestViewModelBase).Parent != null && !((SelectedItem as ManifestViewModelBase).Parent is ManifestRootViewModel))
+                        if (SelectedItem.Parent != null && !(SelectedItem.Parent is ManifestRootViewModel))
                         {
-                            ( SelectedItem as ManifestViewModelBase).Parent.IsSelected = true;
+                            SelectedItem.Parent.IsSelected = true;
                             n.Delete();
                         }
                         else
