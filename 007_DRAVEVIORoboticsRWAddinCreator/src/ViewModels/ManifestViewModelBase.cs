@@ -102,12 +102,12 @@ namespace DRAVEVIO.Robotics.RWAddinCreator.ViewModels
                 productManifestGroup.DisplayName = Name;
                 productManifestGroup.Groups.Clear();
                 productManifestGroup.Features.Clear();
-                foreach (var ele in Children)
+                foreach (var child in Children)
                 {
-                    if (ele is FeatureReferenceViewModel)
-                        productManifestGroup.Features.Add(((FeatureReferenceViewModel)ele).ReferenceWithSubGroup);
-                    if (ele is GroupViewModel)
-                        productManifestGroup.Groups.Add(((GroupViewModel)ele).Group);
+                    if (child is FeatureReferenceViewModel)
+                        productManifestGroup.Features.Add(((FeatureReferenceViewModel)child).ReferenceWithSubGroup);
+                    if (child is GroupViewModel)
+                        productManifestGroup.Groups.Add(((GroupViewModel)child).Group);
 
                 }
                 return productManifestGroup;
